@@ -1,0 +1,195 @@
+// Stand-in for Unity's UI package (UnityEngine.UI and UnityEngine.EventSystems): the components
+// hold their state (texts, colours, interactable, toggles, scroll positions, input fields with
+// their events); nothing is drawn and there is no layout engine. The EventSystem keeps the
+// selection and hands pointer and drag events to the handler interfaces.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace UnityEngine.EventSystems
+{
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Start() { }
+    }
+
+    public interface IEventSystemHandler { }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+
+    public abstract class AbstractEventData { }
+    public class BaseEventData : AbstractEventData { }
+
+    public class PointerEventData : BaseEventData
+    {
+        public Vector2 position { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public Vector2 delta { get; set; }
+        public GameObject pointerDrag { get; set; }
+        public GameObject pointerEnter { get; set; }
+        public Camera enterEventCamera { get; set; }
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        private static readonly List<EventSystem> systems = new List<EventSystem>();
+        private GameObject selected;
+
+        public static EventSystem current => systems.LastOrDefault(s => s != null);
+        public GameObject currentSelectedGameObject => selected;
+
+        protected void OnEnable() { systems.Add(this); }
+        protected void OnDisable() { systems.Remove(this); }
+
+        public void SetSelectedGameObject(GameObject go)
+        {
+            if (selected == go) return;
+            GameObject old = selected;
+            selected = go;
+            if (old != null) foreach (var s in old.GetComponents<Selectable>()) s.OnDeselectInternal();
+            if (go != null) foreach (var s in go.GetComponents<Selectable>()) s.OnSelectInternal();
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    using UnityEngine.EventSystems;
+
+    public class Canvas : Behaviour { }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha = 1;
+        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+    }
+
+    public class CanvasScaler : UIBehaviour
+    {
+        public Vector2 referenceResolution = new Vector2(1080, 1920);
+    }
+
+    public abstract class Graphic : UIBehaviour
+    {
+        public Color color = Color.white;
+        public bool raycastTarget = true;
+    }
+
+    public abstract class MaskableGraphic : Graphic { }
+
+    public class Image : MaskableGraphic
+    {
+        public Sprite sprite;
+        public float fillAmount = 1;
+    }
+
+    public class Text : MaskableGraphic
+    {
+        public string text = "";
+    }
+
+    public class LayoutElement : UIBehaviour
+    {
+        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1;
+    }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable = true;
+
+        /// <summary>Interactable, and no enclosing CanvasGroup blocks it.</summary>
+        public bool IsInteractable()
+        {
+            if (!interactable || !enabled) return false;
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+                {
+                    if (g.enabled && !g.interactable) return false;
+                    if (g.enabled && g.ignoreParentGroups) return true;
+                }
+            }
+            return true;
+        }
+
+        internal virtual void OnSelectInternal() { }
+        internal virtual void OnDeselectInternal() { }
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+        /// <summary>Not Unity API: a tap on the button, which fires only while it can be used.</summary>
+        public bool Tap()
+        {
+            if (!gameObject.activeInHierarchy || !IsInteractable()) return false;
+            onClick.Invoke();
+            return true;
+        }
+    }
+
+    public class Toggle : Selectable
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        public ToggleEvent onValueChanged = new ToggleEvent();
+        [SerializeField] private bool m_IsOn = true;
+
+        public bool isOn
+        {
+            get => m_IsOn;
+            set
+            {
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        public SubmitEvent onEndEdit = new SubmitEvent();
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
+        [SerializeField] private string m_Text = "";
+
+        public string text
+        {
+            get => m_Text;
+            set
+            {
+                value = value ?? "";
+                if (m_Text == value) return;
+                m_Text = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        protected virtual void LateUpdate() { }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content, viewport;
+        public float horizontalNormalizedPosition, verticalNormalizedPosition = 1;
+    }
+}
