@@ -116,12 +116,12 @@ public class GameSettingsModal : UIModal
 		// Hours appear only when non-zero: 3725 seconds shows as "1h 2m", 125 seconds as "2m".
 		gameDurationLabel.text = ts.Hours > 0 ? ts.ToString(@"%h'h '" + @"%m'm'") : ts.ToString(@"%m'm'");
 
-		// Sliders are set after opening with forceState, so they snap to the saved values instead
-		// of animating or firing their toggle handlers.
+		// Sliders are set after opening without notifying listeners, so they move to the saved
+		// values without firing their toggle handlers.
 		OpenSelf(isSilent: true);
 
-		showHistorySlider.SetState(SaveableSingleton<GameManager>.Instance.ShowHistory, forceState: true);
-		sfxSlider.SetState(SaveableSingleton<GameManager>.Instance.PlaySFX, forceState: true);
+		showHistorySlider.SetState(SaveableSingleton<GameManager>.Instance.ShowHistory, notifyListeners: false);
+		sfxSlider.SetState(SaveableSingleton<GameManager>.Instance.PlaySFX, notifyListeners: false);
 	}
 
     private void GetItemHeights()
@@ -467,7 +467,7 @@ public class GameSettingsModal : UIModal
 
 		SaveableSingleton<GameManager>.Instance.ShowHistory = showHistorySlider.IsOn;
 		// History setting is saved first so the in-game screen reads the new value.
-		UIManager.Instance.InGameScreen.ToggleHistory(doAnimation: false);
+		UIManager.Instance.InGameScreen.ToggleHistory(forceClose: false);
 	}
 
 	public void ToggleSFX()

@@ -66,6 +66,13 @@ namespace UnityEngine
         private string Name(int hash) => hashes.TryGetValue(hash, out string n) ? n : hash.ToString();
         private void Remember(string name) => hashes[StringToHash(name)] = name;
 
+        /// <summary>Not Unity API: whether a bool parameter has been set, and its value (for the host's printer).</summary>
+        public bool TryGetBool(string name, out bool value)
+        {
+            value = parameters.TryGetValue(name, out object v) && v is bool b && b;
+            return v is bool;
+        }
+
         public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
         public bool GetBool(int id) => GetBool(Name(id));
         public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;

@@ -30,6 +30,10 @@ namespace UnityEngine.Events
         public void AddPersistentListener(Object target, string methodName, params object[] arguments) =>
             persistent.Add(new PersistentCall { target = target, methodName = methodName, arguments = arguments.Length > 0 ? arguments : null });
 
+        /// <summary>Not Unity API: whether a persistent listener calls that method on that target.</summary>
+        public bool IsWiredTo(Object target, string methodName) =>
+            persistent.Any(p => p.target == target && p.methodName == methodName);
+
         public int GetPersistentEventCount() => persistent.Count;
         public void RemoveAllListeners() => runtime.Clear();
 

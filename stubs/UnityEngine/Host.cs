@@ -58,18 +58,22 @@ namespace UnityEngine
             finally { CreatingAssets = was; }
         }
 
-        /// <summary>Destroys every object at once and clears the loop, for a new scene.</summary>
+        /// <summary>Unloads the scene (OnDisable and OnDestroy, as Unity sends them) and clears the loop, for a new scene.</summary>
         public static void Reset()
         {
-            foreach (MonoBehaviour mb in behaviours.ToArray()) Coroutine.StopAll(mb);
-            Coroutine.running.Clear();
+            foreach (GameObject go in objects.ToArray())
+                if (go.transform.parent == null) DestroyNow(go);
             foreach (GameObject go in objects) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
+            Coroutine.running.Clear();
             objects.Clear(); behaviours.Clear(); pendingDestroy.Clear();
             Time.Reset();
             Input.Reset();
             Context = new LoopContext();
             SynchronizationContext.SetSynchronizationContext(Context);
         }
+
+        /// <summary>Every root object, prefab assets included.</summary>
+        public static GameObject[] AllRoots() => objects.Where(o => o.transform.parent == null && !o.destroyed).ToArray();
 
         internal static void Register(GameObject go) => objects.Add(go);
 

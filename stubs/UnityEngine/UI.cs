@@ -8,6 +8,29 @@ using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
+namespace UnityEngine
+{
+    public class Canvas : Behaviour { }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha = 1;
+        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+    }
+
+    public static class RectTransformUtility
+    {
+        /// <summary>Screen-space overlay canvas: world units are screen pixels.</summary>
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            var c = new Vector3[4];
+            rect.GetWorldCorners(c);
+            return screenPoint.x >= c[0].x && screenPoint.x <= c[2].x && screenPoint.y >= c[0].y && screenPoint.y <= c[2].y;
+        }
+    }
+}
+
 namespace UnityEngine.EventSystems
 {
     [RequireComponent(typeof(RectTransform))]
@@ -65,15 +88,6 @@ namespace UnityEngine.EventSystems
 namespace UnityEngine.UI
 {
     using UnityEngine.EventSystems;
-
-    public class Canvas : Behaviour { }
-
-    [RequireComponent(typeof(RectTransform))]
-    public class CanvasGroup : Behaviour
-    {
-        public float alpha = 1;
-        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
-    }
 
     public class CanvasScaler : UIBehaviour
     {

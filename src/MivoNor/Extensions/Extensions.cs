@@ -1,0 +1,4 @@
+// Imported by a few scripts, which use nothing from it.
+namespace MivoNor.Extensions
+{
+}
