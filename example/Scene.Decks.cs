@@ -68,16 +68,7 @@ namespace Example
             fullscreen.SetActive(false);
             builder.Set("cardContainer", fullscreen.GetComponent<CardContainer>()).Set("card", views[0]);
 
-            var modal = Modal<NewDeckModal>(ui, "newDeckModal");
-            modal.GetComponent<Animator>().controller = new AnimatorController().Layer("Base").Layer("ShareCodeField")
-                .AddState("NewDeck_SharecodeFieldSelectedComplete", "TrigAccepted");
-            modal.Set("screenAnimator", modal.GetComponent<Animator>());
-            var code = modal.Child<TMP_InputField>("shareCodeField");
-            code.characterLimit = 6;
-            code.onValueChanged.Wire(modal, "OnTextInput");
-            code.onSelect.Wire(modal, "OnCodeSelect");
-            code.onDeselect.Wire(modal, "OnCodeDeselect");
-            modal.Set("textLabels", Labels(modal.gameObject, "letter", 6));
+            BuildNewDeckModal(ui);
         }
 
         /// <summary>A store card for one database deck, with its preview cards, Play and Buy.</summary>
