@@ -83,12 +83,12 @@ namespace Example
                     case "wait": frames = Math.Max(1, (int)Math.Round(Number(words[1]) / Time.deltaTime)); break;
                     case "show": frames = 0; break;
                     case "quit": QuitApp(); return Report();
-                    default: return "unknown command: " + words[0];
+                    default: return "unknown command: " + words[0] + "\n";
                 }
             }
             catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException || e is MissingMemberException || e is InvalidOperationException)
             {
-                return "cannot " + command + ": " + e.Message;
+                return "cannot " + command.Trim() + ": " + e.Message + "\n";
             }
             Frames(Math.Max(0, frames));
             return (result != null ? result + "\n" : "") + Report();
@@ -125,13 +125,13 @@ namespace Example
             return moves + 2;
         }
 
-        /// <summary>The phone is shaken for a few frames with the given acceleration (in g), then rests.</summary>
+        /// <summary>One jolt of the phone with the given acceleration (in g) for a frame, then it rests.</summary>
         private int Shake(float g)
         {
             Input.acceleration = new Vector3(g, 0, -1).normalized * g;
-            Frames(5);
+            Frames(1);
             Input.acceleration = new Vector3(0, 0, -1);
-            return 5;
+            return 1;
         }
 
         // ---- call and type ----

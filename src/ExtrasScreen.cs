@@ -27,7 +27,7 @@ public class ExtrasScreen : UIScreen
 
         Parameter[] parameters =
         {
-            new Parameter("location", "About"),
+            new Parameter("location", "Extras"),
             new Parameter("url", "http://partygame.example")
         };
 
