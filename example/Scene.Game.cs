@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -29,28 +30,58 @@ namespace Example
             iap.onPurchaseFailed.Wire(deckItem, "HandlePurchaseFailed");
 
             var create = AddScreen<CreateGameScreen>(ui, "createGameScreen", "ReturnToMainMenu");
-            create.Set("canvasGroup", create.gameObject.Add<CanvasGroup>())
+            Buttons(create, "StartGame", "ChooseRules", "ChooseKings", "ExpandDeck");
+            create.Child<CanvasGroup>("addPlayerButton").gameObject.Add<Button>().onClick.Wire(create, "AddPlayer");
+            create.Set("keyboardRectTransform", KeyboardArea(create))
+                .Set("canvasGroup", create.gameObject.Add<CanvasGroup>())
                 .Set("deckChoicePrefab", deckPrefab).Set("playerPrefab", playerPrefab).Set("nativePicker", Find<NativePicker>());
             create.Child<CustomSlider>("playerToggle").onStateChanged = new BoolEvent();
             create.Get<CustomSlider>("playerToggle").onStateChanged.Wire(create, "TogglePlayers", false);
             Messages(create, "messageController");
 
             var game = AddScreen<InGameScreen>(ui, "inGameScreen", "OpenGameSettings");
-            game.Set("curve", AnimationCurve.Linear(0, 0, 1, 1));
-            var historyPrefab = Prefab("HistoryItem", typeof(Image), typeof(HistoryListItem));
-            historyPrefab.GetComponent<HistoryListItem>().Set("image", historyPrefab.GetComponent<Image>()).Set("rectTransform", historyPrefab.transform);
+            // The cup fills fast and settles before the fill time is up.
+            game.Set("curve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.8f, 1), new Keyframe(1, 1)));
+            Buttons(game, "OpenGameSettings");
+            // The opening clip's animation event slides the spawned cards in.
+            game.OnShow += () => typeof(InGameScreen).GetMethod("AnimateInCards", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
+            var historyPrefab = Prefab("HistoryItem", typeof(Image), typeof(Button), typeof(HistoryListItem));
+            var historyItem = historyPrefab.GetComponent<HistoryListItem>().Set("image", historyPrefab.GetComponent<Image>()).Set("rectTransform", historyPrefab.transform);
+            historyPrefab.GetComponent<Button>().onClick.Wire(historyItem, "ShowCardAgain");
             game.Set("historyItemPrefab", historyPrefab);
-            var history = game.Child<ScrollRect>("historyScrollRect");
-            history.content = (RectTransform)UI("content", history).transform;
+            // The history strip sits on the screen's bottom edge, its icons and the kings-left note in one container.
+            var bottom = UI("bottom", game);
+            bottom.transform.localPosition = new Vector3(0, -Screen.height / 2f, 0);
+            var strip = UI("historyContainer", bottom);
+            var history = UI("historyScrollRect", strip, typeof(ScrollRect)).GetComponent<ScrollRect>();
+            history.content = (RectTransform)UI("content", history, typeof(LayoutElement)).transform;
+            var kingsLeft = UI("historyKingsRemainingLabel", strip, typeof(TextMeshProUGUI));
             ((RectTransform)history.transform).sizeDelta = new Vector2(1000, 75);
-            game.Set("historyItemContainer", history.content).Set("historyScrollRectTransform", history.transform)
+            game.Set("historyContainer", strip.transform).Set("historyScrollRect", history).Set("historyLayoutElement", history.content.GetComponent<LayoutElement>())
+                .Set("historyKingsRemainingLabel", kingsLeft.GetComponent<TextMeshProUGUI>()).Set("historyKingsRemainingRect", kingsLeft.transform)
+                .Set("historyItemContainer", history.content).Set("historyScrollRectTransform", history.transform)
                 .Set("historyScrollCanvasGroup", history.gameObject.Add<CanvasGroup>());
             CardUI gameCard = CardView(game, "card", interactable: true);
-            CardContainer(game, "cardContainer", gameCard);
+            // The rule layout holds the card's name and rule; the king layout its own title.
+            var rule = UI("ruleContainer", gameCard);
+            gameCard.Set("ruleContainer", rule).Set("kingContainer", UI("kingContainer", gameCard))
+                .Set("nameLabel", UI("nameLabel", rule, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>())
+                .Set("ruleLabel", UI("ruleLabel", rule, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            UI("title", gameCard.Get<GameObject>("kingContainer"), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "King";
+            CardContainer(game, "cardContainer", gameCard).GetComponent<Button>().onClick.Wire(game, "OnCardContainerPressed");
+            gameCard.gameObject.AddComponent<Button>().onClick.Wire(gameCard, "Pressed");
 
             var settings = Modal<GameSettingsModal>(ui, "gameSettingsModal");
             settings.Set("usedKing", new Color(0.9f, 0.75f, 0.2f)).Set("playerItemPrefab", playerPrefab)
                 .Set("kingPrefab", Prefab("King", typeof(Image)));
+            Buttons(settings, "ReturnToGame", "AddPlayer");
+            settings.Child<RectTransform>("playerDropdownButton").gameObject.Add<Button>().onClick.Wire(settings, "ToggleShowPlayers");
+            UI("exitGameButton", settings, typeof(Button)).GetComponent<Button>().onClick.Wire(settings, "ToggleExitGameContainer", true);
+            var exit = UI("exitGameContainer", settings);
+            UI("question", exit, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "Exit game?";
+            settings.Set("exitGameContainer", exit).Set("keyboardRectTransform", KeyboardArea(settings));
+            Buttons(exit, settings, "ExitGame");
+            UI("cancelButton", exit, typeof(Button)).GetComponent<Button>().onClick.Wire(settings, "ToggleExitGameContainer", false);
             settings.Child<ScrollRect>("kingScroll").content = (RectTransform)UI("content", settings.Get<ScrollRect>("kingScroll")).transform;
             settings.Child<CustomSlider>("showHistorySlider").onStateChanged = new BoolEvent();
             settings.Get<CustomSlider>("showHistorySlider").onStateChanged.Wire(settings, "ToggleHistory");
@@ -67,9 +98,28 @@ namespace Example
             var item = prefab.GetComponent<PlayerListItem>().Set("rectTransform", prefab.transform);
             var input = UI("playerNameInput", prefab, typeof(TMP_InputField)).GetComponent<TMP_InputField>();
             input.textComponent = UI("text", input, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            input.onSelect.Wire(item, "ActivateInputField");
             input.onEndEdit.Wire(item, "OnNameChangeComplete");
             item.Set("playerNameInput", input);
+            Buttons(prefab, item, "DeleteItem");
             return prefab;
+        }
+
+        /// <summary>Buttons under the owner, named after the methods they call on the target (the owner by default).</summary>
+        private static void Buttons(Component owner, params string[] methods) => Buttons(owner.gameObject, owner, methods);
+
+        private static void Buttons(GameObject parent, Component target, params string[] methods)
+        {
+            foreach (string m in methods) UI(m, parent, typeof(Button)).GetComponent<Button>().onClick.Wire(target, m);
+        }
+
+        /// <summary>Where the soft keyboard covers the screen: the bottom edge, no height while no keyboard shows.</summary>
+        private static RectTransform KeyboardArea(Component screen)
+        {
+            var area = (RectTransform)UI("keyboardArea", screen).transform;
+            area.localPosition = new Vector3(0, -Screen.height / 2f, 0);
+            area.sizeDelta = new Vector2(Screen.width, 0);
+            return area;
         }
 
         /// <summary>A modal under the canvas, inactive until opened.</summary>

@@ -146,7 +146,10 @@ namespace Example
             BuildGameScreens(ui);
 
             var finalKing = AddScreen<FinalKingScreen>(ui, "finalKingScreen", "ReturnToMainMenu");
-            AddScreen<FinalCardScreen>(ui, "finalCardScreen", "ReturnToMainMenu");
+            Buttons(finalKing, "PlayAgain", "ReturnToMainMenu");
+            finalKing.Set("continueButton", UI("continueButton", finalKing, typeof(Button)));
+            finalKing.Get<GameObject>("continueButton").GetComponent<Button>().onClick.Wire(finalKing, "ContinuePlaying");
+            Buttons(AddScreen<FinalCardScreen>(ui, "finalCardScreen", "ReturnToMainMenu"), "PlayAgain", "ReturnToMainMenu");
         }
 
         /// <summary>A screen under the canvas, inactive unless it is the first one, with its back button action.</summary>

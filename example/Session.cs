@@ -111,18 +111,25 @@ namespace Example
         {
             var t = new Touch { fingerId = 1, position = a, phase = TouchPhase.Began, tapCount = 1 };
             Input.touches = new[] { t };
-            Frames(1);
+            TouchFrame();
             for (int i = 1; i <= moves && a != b; i++)
             {
                 Vector2 p = a + (b - a) * ((float)i / moves);
                 Input.touches = new[] { new Touch { fingerId = 1, position = p, deltaPosition = p - t.position, phase = TouchPhase.Moved } };
                 t.position = p;
-                Frames(1);
+                TouchFrame();
             }
             Input.touches = new[] { new Touch { fingerId = 1, position = b, phase = TouchPhase.Ended, tapCount = 1 } };
-            Frames(1);
+            TouchFrame();
             Input.touches = new Touch[0];
             return moves + 2;
+        }
+
+        /// <summary>A frame of the touch: the EventSystem routes it to the UI, TouchKit reads Input.touches.</summary>
+        private void TouchFrame()
+        {
+            EventSystem.current?.Pointer(Input.touches[0]);
+            Frames(1);
         }
 
         /// <summary>One jolt of the phone with the given acceleration (in g) for a frame, then it rests.</summary>
@@ -161,7 +168,7 @@ namespace Example
             object target = Resolve(path, path.Length - 1);
             string name = path[path.Length - 1];
             if (target.Get(name, optional: true) is Button field) return field.Tap() ? null : "the button can't be tapped now";
-            MethodInfo method = Methods(target.GetType()).FirstOrDefault(m => m.Name == name && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
+            MethodInfo method = Methods(target.GetType()).FirstOrDefault(m => m.Name == name && m.GetParameters().Count(p => !p.IsOptional && !typeof(BaseEventData).IsAssignableFrom(p.ParameterType)) <= args.Length && m.GetParameters().Length >= args.Length)
                 ?? throw new MissingMethodException(target.GetType().Name, name);
             Button[] wired = Host.FindAll<Button>(true).Where(b => b.onClick.IsWiredTo((UnityEngine.Object)target, name)).ToArray();
             if (wired.Length > 0)
@@ -171,7 +178,7 @@ namespace Example
                 if (args.Length == 0) { usable.Tap(); return null; }
             }
             ParameterInfo[] ps = method.GetParameters();
-            object[] values = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+            object[] values = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.IsOptional ? p.DefaultValue : Convert("", p.ParameterType)).ToArray();
             try { method.Invoke(target, values); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             return null;
@@ -255,7 +262,7 @@ namespace Example
                 if (g != null && g.alpha < 0.01f) continue;
                 string p = path + "/" + go.name;
                 TMP_Text label = go.GetComponent<TMP_Text>();
-                if (label != null && label.text.Length > 0) sb.AppendLine($"  {p.TrimStart('/')}: {label.text.Replace("\n", "\\n")}");
+                if (label != null && label.text.Length > 0 && label.color.a >= 0.01f) sb.AppendLine($"  {p.TrimStart('/')}: {label.text.Replace("\n", "\\n")}");
                 Labels(child, p, sb);
             }
         }

@@ -148,7 +148,8 @@ public class DeckBuildingScreen : UIScreen
 
             card.CardUI.Populate(cards[i], x => DisplayFullscreen(x));
             
-            buttonsToToggle.Add(card.GetComponentInChildren<Button>());
+            // The screen is still closed (inactive) here, so inactive objects are searched too.
+            buttonsToToggle.Add(card.GetComponentInChildren<Button>(true));
         }
 
         cardScroll.gameObject.SetActive(true);
@@ -204,8 +205,8 @@ public class DeckBuildingScreen : UIScreen
 
     /// <summary>
     /// With no card given, the card shown in the card container is added and the deck counts as
-    /// edited; a forced card is used when loading and does not mark the deck dirty, centre on the
-    /// item or close the card.
+    /// edited; a forced card is used when loading and by a drop (which passes its drop zone and
+    /// also counts as an edit), and does not centre on the item or close the card.
     /// </summary>
     public void AddCardToDeck(Card forceAddCard = null, Transform parentToReturnTo = null)
     {
@@ -218,6 +219,7 @@ public class DeckBuildingScreen : UIScreen
         }
 
         Card cardToAdd = forceAddCard;
+        isDirty |= parentToReturnTo != null;
 
         if (cardToAdd == null)
         {
@@ -290,6 +292,9 @@ public class DeckBuildingScreen : UIScreen
 
     public void DecreaseCardScrollCounter(DeckBuildingCard cardToDecrease)
     {
+        // Reached for every copy taken out of the deck, the last one too (through RemoveCard).
+        isDirty = true;
+
         for (int i = 0; i < cardScrollCards.Count; i++)
         {
             if (cardScrollCards[i].CardUI.CardInfo == cardToDecrease.CardUI.CardInfo)

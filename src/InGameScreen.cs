@@ -236,6 +236,7 @@ public class InGameScreen : UIScreen
 
     private void OnCardShown()
     {
+        cardContainer.OnShowComplete -= OnCardShown;
         if (card.CardInfo == SaveableSingleton<CardManager>.Instance.KingCard)
             SaveableSingleton<HapticManager>.Instance.Trigger(HapticType.ImpactHeavy);
     }

@@ -17,11 +17,12 @@ namespace Tests
         public readonly string Database;
         public Session Session { get; private set; }
 
-        public Game(string data = null, string database = null)
+        /// <param name="keepStore">The buyer's store account outlives the app: a restart or a new install keeps what was bought.</param>
+        public Game(string data = null, string database = null, bool keepStore = false)
         {
             Data = data ?? Path.Combine(Path.GetTempPath(), "cardgame-test-" + Guid.NewGuid().ToString("N"));
             Database = database;
-            UnityEngine.Purchasing.StandInStore.Reset();
+            if (!keepStore) UnityEngine.Purchasing.StandInStore.Reset();
             Session = new Session(new SceneOptions { DataPath = Data, DatabaseUrl = database });
         }
 
@@ -33,7 +34,7 @@ namespace Tests
         {
             Run("quit");
             Session.Dispose();
-            return new Game(Data, Database);
+            return new Game(Data, Database, keepStore: true);
         }
 
         public static T One<T>(int n = 1) where T : Component => Session.Find<T>(n);

@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine's built-in components: Animator (parameters, and named states from
 // a controller given as data), Camera (orthographic), SpriteRenderer, 2D physics (BoxCollider2D
 // picked by Physics2D.OverlapPointAll, Rigidbody2D moving its transform; no collisions), 3D
-// Rigidbody, BoxCollider and HingeJoint for Physics.Raycast, and the Android bridge of a device
-// with no soft keyboard.
+// Rigidbody and BoxCollider for Physics.Raycast, HingeJoint holding its connected body, and the
+// Android bridge of a device with no soft keyboard.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -274,12 +274,28 @@ namespace UnityEngine
             }
             return hit.collider != null;
         }
+
+        /// <summary>The 3D physics step: joints hold their connected bodies (there is no other simulation).</summary>
+        internal static void Simulate(float dt)
+        {
+            foreach (Joint joint in Host.FindAll<Joint>()) joint.Hold(dt);
+        }
     }
 
     public class Joint : Component
     {
         public Rigidbody connectedBody;
         public Vector3 anchor, connectedAnchor;
+
+        /// <summary>A physics step: a non-kinematic connected body is moved so its connected anchor lies on this
+        /// joint's anchor, and its velocity is that move over the step.</summary>
+        internal void Hold(float dt)
+        {
+            if (connectedBody == null || connectedBody.isKinematic) return;
+            Vector3 move = transform.TransformPoint(anchor) - connectedBody.transform.TransformPoint(connectedAnchor);
+            connectedBody.position += move;
+            connectedBody.velocity = move / dt;
+        }
     }
 
     public class HingeJoint : Joint { }

@@ -94,7 +94,7 @@ namespace UnityEngine
                 case WaitForEndOfFrame _: wait = Wait.EndOfFrame; break;
                 case WaitForFixedUpdate _: wait = Wait.FixedUpdate; break;
                 case Coroutine c: wait = Wait.Child; child = c; if (c.done) wait = Wait.NextFrame; break;
-                case IEnumerator e: wait = Wait.Child; child = Start(owner, e, this); break;
+                case IEnumerator e: wait = Wait.Child; child = Start(owner, e, this); if (child.done) wait = Wait.NextFrame; break;
                 default: wait = Wait.NextFrame; break;
             }
         }

@@ -233,6 +233,7 @@ namespace UnityEngine
             RunStarts();
             Dispatch("FixedUpdate");
             Physics2D.Simulate(Time.fixedDeltaTime);
+            Physics.Simulate(Time.fixedDeltaTime);
             Coroutine.Resume(Coroutine.Wait.FixedUpdate);
             RunStarts();
             Dispatch("Update");

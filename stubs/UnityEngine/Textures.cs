@@ -71,23 +71,28 @@ namespace UnityEngine
         internal static RenderTexture target;
         public static void SetRenderTarget(RenderTexture rt) { target = rt; }
 
-        /// <summary>Draws the texture over the screen rect of the render target (pixel coordinates, y up).</summary>
+        /// <summary>Draws the texture upright into the screen rect, given in GL.LoadPixelMatrix's coordinates (by
+        /// default the target's pixels, (0,0) at the top left); the rect's y is the texture's top edge.</summary>
         public static void DrawTexture(Rect screenRect, Texture texture)
         {
             RenderTexture rt = target ?? RenderTexture.active;
             if (rt == null || texture.w == 0 || texture.h == 0) return;
+            float[] m = GL.pixelMatrix ?? new float[] { 0, rt.w, rt.h, 0 };
             for (int y = 0; y < rt.h; y++)
                 for (int x = 0; x < rt.w; x++)
                 {
-                    float u = (x + 0.5f - screenRect.x) / screenRect.width, v = (y + 0.5f - screenRect.y) / screenRect.height;
-                    if (u >= 0 && u < 1 && v >= 0 && v < 1) rt.pixels[y * rt.w + x] = texture.Sample(u, v);
+                    float px = m[0] + (x + 0.5f) / rt.w * (m[1] - m[0]), py = m[2] + (y + 0.5f) / rt.h * (m[3] - m[2]);
+                    float u = (px - screenRect.x) / screenRect.width, v = 1 - (py - screenRect.y) / screenRect.height;
+                    if (u >= 0 && u < 1 && v > 0 && v <= 1) rt.pixels[y * rt.w + x] = texture.Sample(u, v);
                 }
         }
     }
 
     public static class GL
     {
-        public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
+        /// <summary>Left, right, bottom and top of the render target in drawing coordinates; null: its pixels.</summary>
+        internal static float[] pixelMatrix;
+        public static void LoadPixelMatrix(float left, float right, float bottom, float top) { pixelMatrix = new[] { left, right, bottom, top }; }
 
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)
         {

@@ -82,6 +82,108 @@ namespace UnityEngine.EventSystems
             if (old != null) foreach (var s in old.GetComponents<Selectable>()) s.OnDeselectInternal();
             if (go != null) foreach (var s in go.GetComponents<Selectable>()) s.OnSelectInternal();
         }
+
+        private PointerEventData pointer;
+        private GameObject pressed;
+        private bool dragging;
+
+        /// <summary>Not Unity API: the host's touch, routed as the touch input module does: enter and exit, down,
+        /// drag past 10 px (begin, drag, drop, end), up and click.</summary>
+        public void Pointer(Touch touch)
+        {
+            Vector2 at = touch.position;
+            GameObject over = Raycast(at);
+            if (touch.phase == TouchPhase.Began)
+            {
+                pointer = new PointerEventData { position = at, pressPosition = at };
+                dragging = false;
+                Enter(over);
+                pressed = Handler<IPointerDownHandler>(over);
+                Send<IPointerDownHandler>(pressed, h => h.OnPointerDown(pointer));
+                if (pressed == null) pressed = Handler<IPointerClickHandler>(over);
+                pointer.pointerDrag = Handler<IDragHandler>(over);
+                return;
+            }
+            if (pointer == null) return;
+            pointer.delta = at - pointer.position;
+            pointer.position = at;
+            if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
+            {
+                Send<IPointerUpHandler>(pressed, h => h.OnPointerUp(pointer));
+                if (pressed != null && pressed == Handler<IPointerClickHandler>(over)) Send<IPointerClickHandler>(pressed, h => h.OnPointerClick(pointer));
+                if (dragging)
+                {
+                    Send<IDropHandler>(Handler<IDropHandler>(over), h => h.OnDrop(pointer));
+                    Send<IEndDragHandler>(pointer.pointerDrag, h => h.OnEndDrag(pointer));
+                }
+                pointer.pointerDrag = null;
+                Enter(null);
+                pointer = null;
+                return;
+            }
+            Enter(over);
+            if (!dragging && pointer.pointerDrag != null && (at - pointer.pressPosition).magnitude >= 10)
+            {
+                dragging = true;
+                Send<IBeginDragHandler>(pointer.pointerDrag, h => h.OnBeginDrag(pointer));
+                if (pressed != pointer.pointerDrag) { Send<IPointerUpHandler>(pressed, h => h.OnPointerUp(pointer)); pressed = null; }
+            }
+            if (dragging) Send<IDragHandler>(pointer.pointerDrag, h => h.OnDrag(pointer));
+        }
+
+        /// <summary>The topmost (last drawn) active UI rect of a canvas under the point; a CanvasGroup that
+        /// doesn't block raycasts hides its subtree. Canvases are screen-space overlay: world units are pixels.</summary>
+        private static GameObject Raycast(Vector2 at)
+        {
+            GameObject hit = null;
+            foreach (GameObject root in Host.SceneObjects.Where(o => o.transform.parent == null && o.GetComponent<Canvas>() != null).ToArray())
+                hit = Raycast(root.transform, at, hit);
+            return hit;
+        }
+
+        private static GameObject Raycast(Transform t, Vector2 at, GameObject hit)
+        {
+            if (!t.gameObject.activeSelf || t.GetComponents<CanvasGroup>().Any(g => g.enabled && !g.blocksRaycasts)) return hit;
+            if (t is RectTransform r && r.rect.width > 0 && r.rect.height > 0 && RectTransformUtility.RectangleContainsScreenPoint(r, at, null)) hit = t.gameObject;
+            foreach (Transform child in t) hit = Raycast(child, at, hit);
+            return hit;
+        }
+
+        /// <summary>Exits the parents of the old target that the new one doesn't share, then enters the new ones.</summary>
+        private void Enter(GameObject go)
+        {
+            List<GameObject> old = Chain(pointer.pointerEnter), now = Chain(go);
+            foreach (GameObject o in old.Except(now)) Send<IPointerExitHandler>(o, h => h.OnPointerExit(pointer));
+            pointer.pointerEnter = go;
+            foreach (GameObject n in now.Except(old)) Send<IPointerEnterHandler>(n, h => h.OnPointerEnter(pointer));
+        }
+
+        private static List<GameObject> Chain(GameObject go)
+        {
+            var chain = new List<GameObject>();
+            for (Transform t = go != null ? go.transform : null; t != null; t = t.parent) chain.Add(t.gameObject);
+            return chain;
+        }
+
+        private static T[] Handlers<T>(GameObject go) =>
+            go == null ? new T[0] : go.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToArray();
+
+        /// <summary>The object itself or its nearest parent with a handler of that kind.</summary>
+        private static GameObject Handler<T>(GameObject go)
+        {
+            for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
+                if (Handlers<T>(t.gameObject).Length > 0) return t.gameObject;
+            return null;
+        }
+
+        private static void Send<T>(GameObject go, Action<T> call)
+        {
+            foreach (T h in Handlers<T>(go))
+            {
+                try { call(h); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
     }
 }
 
@@ -123,9 +225,12 @@ namespace UnityEngine.UI
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
     }
 
-    public class Selectable : UIBehaviour
+    public class Selectable : UIBehaviour, IPointerDownHandler
     {
         public bool interactable = true;
+
+        /// <summary>A press lands on the selectable, not on a handler of its parents (no selection change here).</summary>
+        public virtual void OnPointerDown(PointerEventData eventData) { }
 
         /// <summary>Interactable, and no enclosing CanvasGroup blocks it.</summary>
         public bool IsInteractable()
@@ -146,10 +251,12 @@ namespace UnityEngine.UI
         internal virtual void OnDeselectInternal() { }
     }
 
-    public class Button : Selectable
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+        public void OnPointerClick(PointerEventData eventData) => Tap();
 
         /// <summary>Not Unity API: a tap on the button, which fires only while it can be used.</summary>
         public bool Tap()

@@ -54,8 +54,7 @@ namespace MivoNor.Utils
         public static T XmlDeSerialize<T>(string xmlStr)
         {
             XmlSerializer s = new XmlSerializer(typeof(T));
-            MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(xmlStr));
-            return (T)s.Deserialize(XmlReader.Create(stream, SafeReaderSettings()));
+            return (T)s.Deserialize(XmlReader.Create(new StringReader(xmlStr), SafeReaderSettings()));
         }
 
         public static string SerializeToBase64(byte[] input)
