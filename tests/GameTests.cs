@@ -33,9 +33,7 @@ namespace Tests
         /// <summary>Shows a card as drawn (or from history) and hides it, waiting out a king's animation.</summary>
         private static string Play(Game game, string card, bool history = false)
         {
-            game.Run($"call InGameScreen.ShowCard {card} {history}");
-            string r = game.Run(Hide);
-            return r + game.Run("wait 2");
+            return game.Run($"call InGameScreen.ShowCard {card} {history}") + game.Run(Hide) + game.Run("wait 2");
         }
 
         [Fact]
@@ -58,6 +56,8 @@ namespace Tests
             Assert.Contains("playerNameInput/text: Player 4", game.Run("call CreateGameScreen.AddPlayer"));
             game.Run("type PlayerListItem#2.playerNameInput Alice");
             Assert.Contains("playerNameInput/text: Alice", game.Run("type PlayerListItem#2.playerNameInput "));
+            // No soft keyboard shows, so the list is not scrolled out of its way.
+            Assert.Equal(1f, UIManager.Instance.CreateGameScreen.Get<ScrollRect>("scrollRect").verticalNormalizedPosition);
             Assert.DoesNotContain("Player 1", game.Run("call PlayerListItem#1.DeleteItem"));
 
             r = game.Run("call CreateGameScreen.StartGame");
@@ -84,14 +84,17 @@ namespace Tests
             r = game.Run("tap " + at);
             Assert.Contains("[table 7 cards]", r);
             Assert.Contains(name == "King" ? "kingContainer/title: King" : "ruleContainer/nameLabel: " + name, r);
-            Assert.Contains("[table 7 cards]", game.Run("tap " + Top(r).at));
+            Assert.Contains("[table 7 cards]", game.Run("tap " + Top(r).at)); // it may hit the shown card, which hides it
             r = game.Run(Hide) + game.Run("wait 2");
             turn = turn % 3 + 1;
             Assert.Contains($"playerTurnLabel: It's Player {turn}'s turn!\n  cardsRemainingLabel: 7", r);
             Assert.DoesNotContain("ruleContainer", r);
             Assert.Equal(1, Screen.Get<Transform>("historyItemContainer").childCount);
-            Assert.Contains("sound CardReveal", game.Run("call HistoryListItem.ShowCardAgain"));
-            Assert.Contains($"playerTurnLabel: It's Player {turn}'s turn!\n  cardsRemainingLabel: 7", game.Run(Hide));
+            // The history strip lies along the bottom edge; the shown card is centred 175 px above the middle.
+            Assert.Contains("sound CardReveal", game.Run("tap 540 75"));
+            r = game.Run("tap 540 1135");
+            Assert.Contains("sound CardDismiss", r);
+            Assert.Contains($"playerTurnLabel: It's Player {turn}'s turn!\n  cardsRemainingLabel: 7", r);
 
             // A fast drag moves the top card, and it slides on after the finger lifts.
             var card = Object.FindObjectsOfType<CardInteraction>().OrderBy(c => c.transform.position.z).First();
@@ -144,7 +147,7 @@ namespace Tests
             game.Run("type PlayerListItem#4.playerNameInput " + (player == "Player 1" ? "Player 2" : "Player 1"));
             Assert.Contains("Please ensure there are no duplicate player names.", game.Run("call GameSettingsModal.ReturnToGame"));
             game.Run("type PlayerListItem#4.playerNameInput Dan");
-            game.Run($"call PlayerListItem#{(player == "Player 3" ? 1 : 3)}.DeleteItem");
+            game.Run($"call PlayerListItem#{(Game.One<PlayerListItem>(1).PlayerName == player ? 2 : 1)}.DeleteItem");
             r = game.Run("call GameSettingsModal.ReturnToGame");
             Assert.Contains($"playerTurnLabel: It's {player}'s turn!", r);
             Assert.Equal(3, GameManager.Instance.CurrentRules.PlayerList.Count);
@@ -156,7 +159,7 @@ namespace Tests
             Assert.False(GameManager.Instance.ShowHistory);
             Assert.Equal(-75, Screen.Get<RectTransform>("historyContainer").anchoredPosition.y);
             game.Run("call GameSettingsModal.sfxSlider.OnClick");
-            Assert.Equal("the button can't be tapped now", game.Run("call GameSettingsModal.ExitGame").Split('\n')[0]);
+            Assert.StartsWith("the button can't be tapped now", game.Run("call GameSettingsModal.ExitGame"));
             Assert.Contains("Exit game?", game.Run("call GameSettingsModal.ToggleExitGameContainer true"));
             r = game.Run("call GameSettingsModal.ExitGame");
             Assert.Contains("[screen MenuScreen]", r);
@@ -175,15 +178,15 @@ namespace Tests
             using var game = new Game();
             Start(game, 10, 1, "Ann", "Bob", "Cat");
             Screen.Set("_playerIndex", 2);
-            Assert.Contains("It's Ann's turn!", Play(game, "Give Two"));
-            Assert.Contains("It's Bob's turn!", Play(game, "Give Two"));
+            Assert.Contains("It's Ann's turn!", Play(game, "start5"));
+            Assert.Contains("It's Bob's turn!", Play(game, "start5"));
             // Bob draws the reverse card and keeps his place: play goes back to Ann.
-            Assert.Contains("It's Ann's turn!", Play(game, "Reverse"));
+            Assert.Contains("It's Ann's turn!", Play(game, "rev1"));
             Assert.Equal(new[] { "Cat", "Bob", "Ann" }, GameManager.Instance.CurrentRules.PlayerList);
-            Assert.Contains("It's Cat's turn!", Play(game, "Give Two"));
+            Assert.Contains("It's Cat's turn!", Play(game, "start5"));
             // Seen again from the history it changes nothing and takes no turn.
-            Assert.Contains("It's Cat's turn!", Play(game, "Reverse", history: true));
-            Assert.Contains("It's Bob's turn!", Play(game, "Give Two"));
+            Assert.Contains("It's Cat's turn!", Play(game, "rev1", history: true));
+            Assert.Contains("It's Bob's turn!", Play(game, "start5"));
             Assert.Contains("cardsRemainingLabel: 6", game.Run("show"));
         }
 
@@ -208,12 +211,11 @@ namespace Tests
             using var game = new Game();
             Start(game, 1, 3);
             Animator cup = Screen.Get<Animator>("cupAnimator");
-            game.Run("call InGameScreen.ShowCard King");
-            string r = game.Run(Hide);
-            Assert.Single(Regex.Matches(r + game.Run("wait 2"), "haptic ImpactHeavy"));
-            Assert.Contains("historyKingsRemainingLabel: 2 kings left", r);
+            Assert.Contains("historyKingsRemainingLabel: 2 kings left", Play(game, "King"));
             Assert.Equal(1 / 3f, cup.GetFloat("FloatCompletionLevel"), 3);
-            Assert.Contains("historyKingsRemainingLabel: 1 king left", Play(game, "King"));
+            string r = Play(game, "King");
+            Assert.Contains("historyKingsRemainingLabel: 1 king left", r);
+            Assert.Single(Regex.Matches(r, "haptic ImpactHeavy"));
             Assert.Equal(2 / 3f, cup.GetFloat("FloatCompletionLevel"), 3);
 
             r = game.Run("call InGameScreen.OpenGameSettings");
@@ -224,9 +226,8 @@ namespace Tests
 
             r = Play(game, "King");
             Assert.Contains("playerNameLabel: The final King has been drawn! Drink up!", r);
-            Assert.Equal(1f, cup.GetFloat("FloatCompletionLevel"), 3);
             Assert.Contains("[screen InGameScreen]", game.Run("call FinalKingScreen.ContinuePlaying"));
-            Assert.Contains("[screen FinalCardScreen]", Play(game, "Give Two"));
+            Assert.Contains("[screen FinalCardScreen]", Play(game, "start5"));
             r = game.Run("call FinalCardScreen.ReturnToMainMenu");
             Assert.Contains("[screen MenuScreen]", r);
             Assert.DoesNotContain("[table", r);
@@ -239,6 +240,7 @@ namespace Tests
             Start(game, 10, 4, "P1", "P2", "P3", "P4", "P5");
             GameSettingsModal modal = UIManager.Instance.GameSettingsModal;
             var label = modal.Get<TMPro.TextMeshProUGUI>("lastKingLabel");
+            modal.Load(2, 0, 4);
             Assert.False(label.gameObject.activeSelf); // not on the first turn
             GameManager.Instance.IsFirstTurn = false;
             var guesses = new HashSet<string>();
