@@ -39,7 +39,7 @@ namespace Example
             var share = UI("shareCode", decks, typeof(Animator));
             decks.Set("shareCodeAnimator", share.GetComponent<Animator>()).Set("shareCodeContainer", UI("shareCodeContainer", share));
             decks.Set("shareCodeLabels", Labels(decks.Get<GameObject>("shareCodeContainer"), "code", 6));
-            UI("closeButton", share, typeof(Button)).GetComponent<Button>().onClick.Wire(decks, "HideShareMessage");
+            Btn(share, "closeButton", decks, "HideShareMessage");
             decks.Set("deckTitleLabel", UI("deckTitleLabel", share, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>())
                  .Set("shareCodeStatus", UI("shareCodeStatus", share, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
             CardUI previewCard = CardView(decks, "card", interactable: true);
@@ -158,7 +158,7 @@ namespace Example
         private static List<TextMeshProUGUI> Labels(GameObject parent, string name, int count)
         {
             var labels = new List<TextMeshProUGUI>();
-            for (int i = 0; i < count; i++) labels.Add(UI(name + i, parent, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            for (int i = 0; i < count; i++) labels.Add(Label(parent, name + i, ""));
             return labels;
         }
 

@@ -34,7 +34,7 @@ namespace Example
             create.Child<CanvasGroup>("addPlayerButton").gameObject.Add<Button>().onClick.Wire(create, "AddPlayer");
             create.Set("keyboardRectTransform", KeyboardArea(create))
                 .Set("canvasGroup", create.gameObject.Add<CanvasGroup>())
-                .Set("deckChoicePrefab", deckPrefab).Set("playerPrefab", playerPrefab).Set("nativePicker", Find<NativePicker>());
+                .Set("deckChoicePrefab", deckPrefab).Set("playerPrefab", playerPrefab).Set("nativePicker", Object.FindObjectOfType<NativePicker>());
             create.Child<CustomSlider>("playerToggle").onStateChanged = new BoolEvent();
             create.Get<CustomSlider>("playerToggle").onStateChanged.Wire(create, "TogglePlayers", false);
             Messages(create, "messageController");
@@ -68,22 +68,22 @@ namespace Example
             gameCard.Set("ruleContainer", rule).Set("kingContainer", UI("kingContainer", gameCard))
                 .Set("nameLabel", UI("nameLabel", rule, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>())
                 .Set("ruleLabel", UI("ruleLabel", rule, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
-            UI("title", gameCard.Get<GameObject>("kingContainer"), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "King";
+            Label(gameCard.Get<GameObject>("kingContainer"), "title", "King");
             CardContainer(game, "cardContainer", gameCard).GetComponent<Button>().onClick.Wire(game, "OnCardContainerPressed");
             gameCard.gameObject.AddComponent<Button>().onClick.Wire(gameCard, "Pressed");
 
-            var settings = Modal<GameSettingsModal>(ui, "gameSettingsModal");
+            var settings = AddScreen<GameSettingsModal>(ui, "gameSettingsModal");
             Recentre(settings);
             settings.Set("usedKing", new Color(0.9f, 0.75f, 0.2f)).Set("playerItemPrefab", playerPrefab)
                 .Set("kingPrefab", Prefab("King", typeof(Image)));
             Buttons(settings, "ReturnToGame", "AddPlayer");
             settings.Child<RectTransform>("playerDropdownButton").gameObject.Add<Button>().onClick.Wire(settings, "ToggleShowPlayers");
-            UI("exitGameButton", settings, typeof(Button)).GetComponent<Button>().onClick.Wire(settings, "ToggleExitGameContainer", true);
+            Btn(settings, "exitGameButton", settings, "ToggleExitGameContainer", true);
             var exit = UI("exitGameContainer", settings);
-            UI("question", exit, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "Exit game?";
+            Label(exit, "question", "Exit game?");
             settings.Set("exitGameContainer", exit).Set("keyboardRectTransform", KeyboardArea(settings));
             Buttons(exit, settings, "ExitGame");
-            UI("cancelButton", exit, typeof(Button)).GetComponent<Button>().onClick.Wire(settings, "ToggleExitGameContainer", false);
+            Btn(exit.transform, "cancelButton", settings, "ToggleExitGameContainer", false);
             settings.Child<ScrollRect>("kingScroll").content = (RectTransform)UI("content", settings.Get<ScrollRect>("kingScroll")).transform;
             settings.Child<CustomSlider>("showHistorySlider").onStateChanged = new BoolEvent();
             settings.Get<CustomSlider>("showHistorySlider").onStateChanged.Wire(settings, "ToggleHistory");
@@ -113,7 +113,7 @@ namespace Example
 
         private static void Buttons(GameObject parent, Component target, params string[] methods)
         {
-            foreach (string m in methods) UI(m, parent, typeof(Button)).GetComponent<Button>().onClick.Wire(target, m);
+            foreach (string m in methods) Btn(parent.transform, m, target, m);
         }
 
         /// <summary>
@@ -132,21 +132,5 @@ namespace Example
             return area;
         }
 
-        /// <summary>A modal under the canvas, inactive until opened.</summary>
-        private static T Modal<T>(UIManager ui, string field) where T : MivoNor.UI.UIScreen
-        {
-            var go = UI(typeof(T).Name, ui, typeof(T));
-            ((RectTransform)go.transform).sizeDelta = new Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height);
-            go.SetActive(false);
-            ui.Set(field, go.GetComponent<T>());
-            return go.GetComponent<T>();
-        }
-
-        private static T Find<T>() where T : Component
-        {
-            foreach (GameObject root in Host.AllRoots())
-                if (root.GetComponent<T>() != null) return root.GetComponent<T>();
-            return null;
-        }
     }
 }

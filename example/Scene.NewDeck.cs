@@ -1,7 +1,6 @@
 using MivoNor.Utils;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using static Example.SceneBuilder;
 
@@ -12,13 +11,10 @@ namespace Example
         /// <summary>The new-deck modal: redeem a share code (typed or pasted), or go to the builder.</summary>
         private static void BuildNewDeckModal(UIManager ui)
         {
-            var modal = Modal<NewDeckModal>(ui, "newDeckModal");
+            var modal = AddScreen<NewDeckModal>(ui, "newDeckModal", "ReturnToMyDecks");
             modal.GetComponent<Animator>().controller = new AnimatorController().Layer("Base").Layer("ShareCodeField")
                 .AddState("NewDeck_SharecodeFieldSelectedComplete", "TrigAccepted");
             modal.Set("screenAnimator", modal.GetComponent<Animator>());
-            var onBack = new UnityEvent();
-            onBack.Wire(modal, "ReturnToMyDecks");
-            modal.gameObject.AddComponent<AndroidBackButtonHelper>().Set("onBackPressed", onBack);
             Buttons(modal, "ReturnToMyDecks");
 
             // Title and Build deck: hidden when a code is accepted, not interactable while one is checked.
@@ -37,10 +33,9 @@ namespace Example
             code.onDeselect.Wire(modal, "OnCodeDeselect");
             modal.Set("shareCodeField", code).Set("textLabels", Labels(code.gameObject, "letter", 6))
                  .Set("shareCodeCaret", UI("shareCodeCaret", code, typeof(Image)));
-            var paste = UI("pasteButton", code, typeof(HoldOrTapButton), typeof(Button));
-            paste.GetComponent<Button>().onClick.Wire(modal, "PasteClipboard");
-            UI("label", paste, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "Paste";
-            modal.Set("pasteButton", paste.GetComponent<HoldOrTapButton>()).Set("successMessage", UI("successMessage", code));
+            var paste = Btn(code, "pasteButton", modal, "PasteClipboard").gameObject.Add<HoldOrTapButton>();
+            Label(paste, "label", "Paste");
+            modal.Set("pasteButton", paste).Set("successMessage", UI("successMessage", code));
 
             // The name-clash popup slides in from below its hidden place.
             var popup = UI("conflictPopup", modal, typeof(CanvasGroup), typeof(SlidingPanel));

@@ -147,25 +147,27 @@ namespace Example
 
             var finalKing = AddScreen<FinalKingScreen>(ui, "finalKingScreen", "ReturnToMainMenu");
             Buttons(finalKing, "PlayAgain", "ReturnToMainMenu");
-            finalKing.Set("continueButton", UI("continueButton", finalKing, typeof(Button)));
-            finalKing.Get<GameObject>("continueButton").GetComponent<Button>().onClick.Wire(finalKing, "ContinuePlaying");
+            finalKing.Set("continueButton", Btn(finalKing, "continueButton", finalKing, "ContinuePlaying").gameObject);
             Buttons(AddScreen<FinalCardScreen>(ui, "finalCardScreen", "ReturnToMainMenu"), "PlayAgain", "ReturnToMainMenu");
         }
 
-        /// <summary>A screen under the canvas, inactive unless it is the first one, with its back button action.</summary>
-        private static T AddScreen<T>(UIManager ui, string field, string backAction) where T : UIScreen
+        /// <summary>A screen or modal under the canvas, inactive unless it is the first one, with its back button action if any.</summary>
+        private static T AddScreen<T>(UIManager ui, string field, string backAction = null) where T : UIScreen
         {
             var go = UI(typeof(T).Name, ui, typeof(T));
             ((RectTransform)go.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
-            if (backAction != null)
-            {
-                var onBack = new UnityEngine.Events.UnityEvent();
-                onBack.Wire(go.GetComponent<T>(), backAction);
-                go.AddComponent<AndroidBackButtonHelper>().Set("onBackPressed", onBack);
-            }
+            if (backAction != null) BackButton(go.GetComponent<T>(), backAction);
             if (typeof(T) != typeof(MenuScreen)) go.SetActive(false);
             ui.Set(field, go.GetComponent<T>());
             return go.GetComponent<T>();
+        }
+
+        /// <summary>The Android back button (AndroidBackButtonHelper) runs the screen's action.</summary>
+        private static void BackButton(UIScreen screen, string action)
+        {
+            var onBack = new UnityEngine.Events.UnityEvent();
+            onBack.Wire(screen, action);
+            screen.gameObject.AddComponent<AndroidBackButtonHelper>().Set("onBackPressed", onBack);
         }
 
         /// <summary>A card face (CardUI) stored in the owner's field; interactable ones can be flicked away.</summary>
@@ -187,7 +189,7 @@ namespace Example
             card.transform.SetParent(go.transform, false);
             var container = go.GetComponent<CardContainer>().Set("cardUI", card.GetComponent<CardUIInteractable>())
                 .Set("fadeBackground", true).Set("background", UI("background", go, typeof(Image)).GetComponent<Image>());
-            var button = go.AddComponent<Button>();
+            go.AddComponent<Button>();
             owner.Set(field, container);
             return container;
         }

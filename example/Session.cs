@@ -109,17 +109,15 @@ namespace Example
         /// <summary>One finger from a to b over the given frames (0 moves for a tap), then lifted.</summary>
         private int Touch(Vector2 a, Vector2 b, int moves)
         {
-            var t = new Touch { fingerId = 1, position = a, phase = TouchPhase.Began, tapCount = 1 };
-            Input.touches = new[] { t };
+            Input.touches = new[] { new Touch { fingerId = 1, position = a, phase = TouchPhase.Began } };
             TouchFrame();
             for (int i = 1; i <= moves && a != b; i++)
             {
                 Vector2 p = a + (b - a) * ((float)i / moves);
-                Input.touches = new[] { new Touch { fingerId = 1, position = p, deltaPosition = p - t.position, phase = TouchPhase.Moved } };
-                t.position = p;
+                Input.touches = new[] { new Touch { fingerId = 1, position = p, phase = TouchPhase.Moved } };
                 TouchFrame();
             }
-            Input.touches = new[] { new Touch { fingerId = 1, position = b, phase = TouchPhase.Ended, tapCount = 1 } };
+            Input.touches = new[] { new Touch { fingerId = 1, position = b, phase = TouchPhase.Ended } };
             TouchFrame();
             Input.touches = new Touch[0];
             return moves + 2;

@@ -12,11 +12,9 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    // Same order as DOTween's: each family is In, Out, InOut.
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
-        InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InExpo, OutExpo, InOutExpo }
+    public enum Ease { Linear, OutQuad, InOutCubic, OutExpo }
 
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum RotateMode { Fast, LocalAxisAdd }
 
     public abstract class Tween
     {
@@ -66,15 +64,11 @@ namespace DG.Tweening
             Finish();
         }
 
-        private static float Eased(Ease e, float x)
-        {
-            if (e == Ease.Linear) return x;
-            if (e == Ease.Unset) e = Ease.OutQuad;
-            int family = ((int)e - 2) / 3, mode = ((int)e - 2) % 3;
-            Func<float, float> eIn = v => family == 0 ? 1 - Mathf.Cos(v * Mathf.PI / 2)
-                : family == 5 ? (v <= 0 ? 0 : Mathf.Pow(2, 10 * v - 10)) : Mathf.Pow(v, family + 1);
-            return mode == 0 ? eIn(x) : mode == 1 ? 1 - eIn(1 - x) : x < 0.5f ? eIn(2 * x) / 2 : 1 - eIn(2 - 2 * x) / 2;
-        }
+        private static float Eased(Ease e, float x) =>
+            e == Ease.Linear ? x
+            : e == Ease.OutQuad ? 1 - (1 - x) * (1 - x)
+            : e == Ease.InOutCubic ? (x < 0.5f ? 4 * x * x * x : 1 - Mathf.Pow(2 - 2 * x, 3) / 2)
+            : x >= 1 ? 1 : 1 - Mathf.Pow(2, -10 * x);
     }
 
     public abstract class Tweener : Tween { }
@@ -103,12 +97,10 @@ namespace DG.Tweening
         }
 
         /// <summary>Kills every tween (a new scene).</summary>
-        public static int KillAll(bool complete = false)
+        public static void KillAll()
         {
-            int n = 0;
-            foreach (Tween t in tweens.ToArray()) if (t.active) { t.Stop(complete); n++; }
+            foreach (Tween t in tweens) t.active = false;
             tweens.Clear();
-            return n;
         }
 
         internal static void Call(TweenCallback callback)

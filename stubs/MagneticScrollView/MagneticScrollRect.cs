@@ -159,16 +159,13 @@ namespace MagneticScrollView
         }
     }
 
-    /// <summary>Records the direction of the last drag on the scroll; below minSwipeDistance it is Cancel.</summary>
+    /// <summary>Tells a drag's swipe direction; below minSwipeDistance it is Cancel. The scroll asks it on release.</summary>
     public class SwipeDetection : MonoBehaviour
     {
         public float minSwipeDistance = 50f;
-        private Vector2 start;
 
-        public Swipe LastSwipe { get; private set; }
-
-        public void OnBeginDrag(PointerEventData eventData) { start = eventData.position; }
-        public void OnEndDrag(PointerEventData eventData) { LastSwipe = Detect(start, eventData.position); }
+        public void OnBeginDrag(PointerEventData eventData) { }
+        public void OnEndDrag(PointerEventData eventData) { }
 
         public Swipe Detect(Vector2 from, Vector2 to)
         {

@@ -10,7 +10,7 @@ using UnityEngine;
 
 public class InternetReachabilityVerifier : MonoBehaviour
 {
-  public enum Status { Offline, PendingVerification, Error, Mismatch, NetVerified, NetVerificationFailed }
+  public enum Status { Offline, PendingVerification, NetVerified, NetVerificationFailed }
 
   private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
 

@@ -8,7 +8,7 @@ public static class UniPasteBoard
   public static string GetClipBoardString() => GUIUtility.systemCopyBuffer ?? "";
 }
 
-/// <summary>A number picker: Show opens it (replacing an open one); the host answers with Answer or Dismiss.</summary>
+/// <summary>A number picker: Show opens it (replacing an open one); the host answers with Answer.</summary>
 public class NativePicker : MonoBehaviour
 {
   public Action<string> OnResponse;
@@ -34,9 +34,6 @@ public class NativePicker : MonoBehaviour
     OnResponse?.Invoke(n.ToString());
     return true;
   }
-
-  /// <summary>The user closes the picker without choosing: no answer is sent.</summary>
-  public void Dismiss() => IsOpen = false;
 }
 
 /// <summary>The phone's vibration motor: it has support and prints `haptic <type>`.</summary>

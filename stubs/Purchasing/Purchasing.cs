@@ -14,13 +14,13 @@ namespace UnityEngine.Purchasing.Extension
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
-    public enum PurchaseProcessingResult { Complete, Pending }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-    public enum AppStore { NotSpecified, GooglePlay, AppleAppStore, SamsungApps, CloudMoolah }
-    public enum RestoreTransactionIDState { NoTransactionRestore, RestoreSucceed, RestoreFailed, NotKnown }
+    public enum ProductType { NonConsumable }
+    public enum PurchaseProcessingResult { Complete }
+    public enum InitializationFailureReason { NoProductsAvailable }
+    public enum AppStore { NotSpecified, SamsungApps, CloudMoolah }
+    public enum RestoreTransactionIDState { RestoreFailed, NotKnown }
     public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable,
-        SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+        PaymentDeclined, DuplicateTransaction }
 
     public class ProductDefinition
     {

@@ -14,20 +14,16 @@ public static class StandInStore
 {
     private static readonly HashSet<string> paid = new HashSet<string>(), pending = new HashSet<string>();
     private static readonly Dictionary<string, string> receipts = new Dictionary<string, string>();
-    private static PurchaseFailureReason? failNext;
     private static int transactions;
 
     /// <summary>FOR TESTS ONLY: the buyer pays for this product from now on (until Reset).</summary>
     public static void MarkPaid(string productId) => paid.Add(productId);
 
-    /// <summary>FOR TESTS ONLY: the next purchase of a catalog product fails with this reason.</summary>
-    public static void FailNextPurchase(PurchaseFailureReason reason) => failNext = reason;
-
     /// <summary>New scene or test: forgets paid marks, receipts, pending purchases and the codeless listener.</summary>
     public static void Reset()
     {
         paid.Clear(); pending.Clear(); receipts.Clear();
-        failNext = null; transactions = 0;
+        transactions = 0;
         CodelessIAPStoreListener.instance = null;
     }
 
@@ -63,7 +59,6 @@ public static class StandInStore
         PurchaseFailureReason? fail = null;
         if (p == null || !p.availableToPurchase) fail = PurchaseFailureReason.ProductUnavailable;
         else if (pending.Contains(id)) fail = PurchaseFailureReason.ExistingPurchasePending;
-        else if (failNext != null) { fail = failNext; failNext = null; }
         else if (p.hasReceipt) fail = PurchaseFailureReason.DuplicateTransaction;
         else if (!paid.Contains(id)) fail = PurchaseFailureReason.PaymentDeclined;
         bool mine = id != null && pending.Add(id);

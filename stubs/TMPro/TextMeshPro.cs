@@ -34,7 +34,6 @@ namespace TMPro
         [SerializeField] private string m_Text = "";
         private bool focused;
 
-        public bool isFocused => focused;
         public int stringPosition { get; set; }
 
         public string text

@@ -94,8 +94,6 @@ namespace UnityEngine
             if (!used) parameters[name] = true;
         }
 
-        public void ResetTrigger(string name) => parameters.Remove(name);
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             if (controller == null || layerIndex < 0 || layerIndex >= controller.states.Count) return default;
@@ -122,7 +120,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
         public float aspect => (float)Screen.width / Screen.height;
 
@@ -303,9 +300,8 @@ namespace UnityEngine
     /// <summary>The Android bridge of a device whose visible frame is the whole screen.</summary>
     public class AndroidJavaObject : IDisposable
     {
-        private readonly string className;
         private int height;
-        public AndroidJavaObject(string className, params object[] args) { this.className = className; }
+        public AndroidJavaObject(string className, params object[] args) { }
 
         public void Call(string methodName, params object[] args)
         {

@@ -34,7 +34,6 @@ namespace UnityEngine.Events
         public bool IsWiredTo(Object target, string methodName) =>
             persistent.Any(p => p.target == target && p.methodName == methodName);
 
-        public int GetPersistentEventCount() => persistent.Count;
         public void RemoveAllListeners() => runtime.Clear();
 
         protected void InvokeAll(params object[] args)

@@ -20,7 +20,6 @@ namespace UnityEngine
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => objectName;
         internal virtual void SetName(string value) { objectName = value; }
-        public int GetInstanceID() => instanceId;
 
         private static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static bool operator ==(Object a, Object b) => IsNull(a) || IsNull(b) ? IsNull(a) && IsNull(b) : ReferenceEquals(a, b);
@@ -177,7 +176,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
         public void SendMessage(string methodName, object value) => owner.SendMessage(methodName, value);
-        public bool CompareTag(string t) => owner.tag == t;
     }
 
     public class Behaviour : Component

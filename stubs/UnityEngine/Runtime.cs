@@ -15,9 +15,7 @@ namespace UnityEngine
         public static float deltaTime => 1f / 60f;
         public static float fixedDeltaTime => 1f / 60f;
         public static float smoothDeltaTime => deltaTime;
-        public static float unscaledDeltaTime => deltaTime;
         public static float time { get; private set; }
-        public static float unscaledTime => time;
         public static int frameCount { get; private set; }
         internal static void Advance() { frameCount++; time = frameCount * deltaTime; }
         internal static void Reset() { frameCount = 0; time = 0; }
@@ -28,12 +26,11 @@ namespace UnityEngine
     public struct Touch
     {
         public int fingerId;
-        public Vector2 position, deltaPosition;
+        public Vector2 position;
         public TouchPhase phase;
-        public int tapCount;
     }
 
-    public enum KeyCode { None = 0, Escape = 27, Space = 32, Return = 13 }
+    public enum KeyCode { None = 0, Escape = 27 }
 
     /// <summary>Input state is set by the host each frame (touches, acceleration, keys, mouse axes).</summary>
     public static class Input
@@ -44,8 +41,6 @@ namespace UnityEngine
         public static bool multiTouchEnabled { get; set; } = true;
         public static Touch[] touches { get; set; } = new Touch[0];
         public static int touchCount => touches.Length;
-        public static Touch GetTouch(int index) => touches[index];
-        public static Vector3 mousePosition { get; set; }
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         /// <summary>Not Unity API: the host presses a key for the coming frame.</summary>
         public static void PressKey(KeyCode key) => keysDown.Add(key);
@@ -56,7 +51,7 @@ namespace UnityEngine
         internal static void Reset() { keysDown.Clear(); axes.Clear(); touches = new Touch[0]; acceleration = Vector3.zero; }
     }
 
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+    public static class SleepTimeout { public const int NeverSleep = -1; }
 
     public static class Screen
     {
@@ -73,8 +68,8 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20, tvOS = 31
+        OSXPlayer = 1, IPhonePlayer = 8, Android = 11,
+        LinuxPlayer = 13, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20, tvOS = 31
     }
 
     public static class Application
