@@ -44,7 +44,7 @@ namespace Example
                  .Set("shareCodeStatus", UI("shareCodeStatus", share, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
             CardUI previewCard = CardView(decks, "card", interactable: true);
             Btn(previewCard, null, previewCard, "Pressed");
-            CardContainer(decks, "cardContainer", previewCard);
+            CardContainer(decks, "cardContainer", previewCard).GetComponent<Button>().onClick.Wire(decks, "HideCard");
 
             foreach (Deck deck in Db.Decks) StoreItem(store.content, deck);
 
@@ -79,6 +79,7 @@ namespace Example
             cardScroll.onSelectionChange.Wire(cardScroll.gameObject.AddComponent<MagneticScrollHelper>(), "EnableCards");
 
             Btn(builder.Child<RectTransform>("tickButtonRect"), "saveButton", builder, "VerifyDeck", false);
+            Btn(builder.Get<RectTransform>("tickButtonRect"), "shareButton", builder, "ShareDeck");
             Btn(builder.Child<RectTransform>("backButtonRect"), "backButton", builder, "BackButtonClicked");
             Btn(builder.Child<RectTransform>("closeButtonRect"), "closeButton", builder, "OnCloseClicked");
             var leave = UI("exitBuildingContainer", builder).transform;

@@ -43,7 +43,6 @@ namespace Example
             // The cup fills fast and settles before the fill time is up.
             game.Set("curve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.8f, 1), new Keyframe(1, 1)));
             Buttons(game, "OpenGameSettings");
-            Recentre(game);
             // The opening clip's animation event slides the spawned cards in.
             game.OnShow += () => typeof(InGameScreen).GetMethod("AnimateInCards", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
             var historyPrefab = Prefab("HistoryItem", typeof(Image), typeof(Button), typeof(HistoryListItem));
@@ -73,7 +72,6 @@ namespace Example
             gameCard.gameObject.AddComponent<Button>().onClick.Wire(gameCard, "Pressed");
 
             var settings = AddScreen<GameSettingsModal>(ui, "gameSettingsModal");
-            Recentre(settings);
             settings.Set("usedKing", new Color(0.9f, 0.75f, 0.2f)).Set("playerItemPrefab", playerPrefab)
                 .Set("kingPrefab", Prefab("King", typeof(Image)));
             Buttons(settings, "ReturnToGame", "AddPlayer");
@@ -115,13 +113,6 @@ namespace Example
         {
             foreach (string m in methods) Btn(parent.transform, m, target, m);
         }
-
-        /// <summary>
-        /// These screens take their world position as their anchored position on Awake (to set their z): in the
-        /// game's camera canvas that is the canvas origin (0, 0); this canvas has its origin at the screen centre,
-        /// so the screen starts offset by it and lands centred.
-        /// </summary>
-        private static void Recentre(Component screen) => screen.transform.localPosition = -screen.transform.parent.position;
 
         /// <summary>Where the soft keyboard covers the screen: the bottom edge, no height while no keyboard shows.</summary>
         private static RectTransform KeyboardArea(Component screen)

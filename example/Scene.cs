@@ -115,15 +115,15 @@ namespace Example
         private static void BuildCanvas()
         {
             var canvas = UI("UIManager", (Component)null, typeof(Canvas), typeof(CanvasScaler), typeof(ScreenManager), typeof(UIManager));
-            canvas.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
-            ((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+            canvas.GetComponent<Canvas>().worldCamera = Camera.main;
             var ui = canvas.GetComponent<UIManager>();
 
             MenuScreen menu = AddScreen<MenuScreen>(ui, "menuScreen", null);
             menu.GetComponent<Animator>().controller = new AnimatorController().Layer("Base").Layer("Card").AddState("MenuScreen_CardOpen", "CardIsOpen", true);
             menu.Set("shakeDetectionThreshold", 2.5f);
             CardUI menuCard = CardView(menu, "card", interactable: true);
-            CardContainer(menu, "cardContainer", menuCard);
+            CardContainer(menu, "cardContainer", menuCard).GetComponent<Button>().onClick.Wire(menu, "CardContainerTapped");
+            Btn(menuCard, null, menuCard, "Pressed");
             canvas.GetComponent<ScreenManager>().Set("initialScreen", menu);
 
             AddScreen<AboutScreen>(ui, "aboutScreen", "ReturnToMainMenu");
@@ -170,21 +170,26 @@ namespace Example
             screen.gameObject.AddComponent<AndroidBackButtonHelper>().Set("onBackPressed", onBack);
         }
 
-        /// <summary>A card face (CardUI) stored in the owner's field; interactable ones can be flicked away.</summary>
+        /// <summary>A card face (CardUI) stored in the owner's field; interactable ones, picked by their collider, can be flicked away.</summary>
         private static CardUI CardView(Component owner, string field, bool interactable)
         {
             var go = UI(field, owner, typeof(CardUI));
             ((RectTransform)go.transform).sizeDelta = new Vector2(600, 840);
-            if (interactable) go.AddComponent<CardUIInteractable>().Set("interactable", true);
+            if (interactable)
+            {
+                go.AddComponent<CardUIInteractable>().Set("interactable", true);
+                go.AddComponent<BoxCollider2D>().size = new Vector2(600, 840);
+            }
             var card = go.GetComponent<CardUI>();
             owner.Set(field, card);
             return card;
         }
 
-        /// <summary>The container that slides a card in and out, holding the card view.</summary>
+        /// <summary>The container that slides a card in and out over the whole screen, holding the card view.</summary>
         private static CardContainer CardContainer(Component owner, string field, CardUI card)
         {
             var go = UI(field, owner, typeof(CardContainer));
+            ((RectTransform)go.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
             go.SetActive(false);
             card.transform.SetParent(go.transform, false);
             var container = go.GetComponent<CardContainer>().Set("cardUI", card.GetComponent<CardUIInteractable>())

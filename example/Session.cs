@@ -247,7 +247,16 @@ namespace Example
             return sb.ToString();
         }
 
-        /// <summary>Texts of the active labels under t; a part hidden by its animator (IsOpen false) or faded out is skipped.</summary>
+        /// <summary>Whether some of the rect lies on the screen, seen through the main camera (the canvas's).</summary>
+        private static bool OnScreen(RectTransform rect)
+        {
+            var corners = new Vector3[4];
+            rect.GetWorldCorners(corners);
+            Vector3[] seen = corners.Select(c => Camera.main.WorldToScreenPoint(c)).ToArray();
+            return seen.Max(p => p.x) > 0.5f && seen.Min(p => p.x) < Screen.width - 0.5f && seen.Max(p => p.y) > 0.5f && seen.Min(p => p.y) < Screen.height - 0.5f;
+        }
+
+        /// <summary>Texts of the active labels under t that lie on the screen; a part hidden by its animator (IsOpen false) or faded out is skipped.</summary>
         private static void Labels(Transform t, string path, StringBuilder sb)
         {
             foreach (Transform child in t)
@@ -260,7 +269,7 @@ namespace Example
                 if (g != null && g.alpha < 0.01f) continue;
                 string p = path + "/" + go.name;
                 TMP_Text label = go.GetComponent<TMP_Text>();
-                if (label != null && label.text.Length > 0 && label.color.a >= 0.01f) sb.AppendLine($"  {p.TrimStart('/')}: {label.text.Replace("\n", "\\n")}");
+                if (label != null && label.text.Length > 0 && label.color.a >= 0.01f && OnScreen((RectTransform)child)) sb.AppendLine($"  {p.TrimStart('/')}: {label.text.Replace("\n", "\\n")}");
                 Labels(child, p, sb);
             }
         }

@@ -83,7 +83,8 @@ namespace Tests
             using var game = NewDeck();
             string shown = game.Run("show");
             Assert.Contains("deckNameInput/text: Custom Deck #2", shown);
-            Assert.Equal(Unlocked, Regex.Matches(shown, "cardScroll/viewport/MiniCard\\(Clone\\)/nameLabel: (.*)").Select(m => m.Groups[1].Value.Trim()));
+            // The unlocked cards by name, 220 px apart from the selected one: three fit on the screen.
+            Assert.Equal(Unlocked.Take(3), Regex.Matches(shown, "cardScroll/viewport/MiniCard\\(Clone\\)/nameLabel: (.*)").Select(m => m.Groups[1].Value.Trim()));
             // The selected mini card sits at 540 460, the deck at 540 1260.
             Assert.Contains("card0/nameLabel: Compliment", game.Run("tap 540 460"));
             Assert.DoesNotContain("card0/", game.Run("call DeckBuildingScreen.AddToDeck"));

@@ -122,6 +122,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AShownCardDraggedFarFliesOffAndTheGameGoesOnAsAfterATap()
+        {
+            using var game = new Game();
+            string r = Start(game, 5, 2, "Ann", "Bob");
+            string next = r.Contains("Ann to start!") ? "Bob" : "Ann";
+            Assert.Contains("cardContainer/card/", game.Run("tap " + Top(r).at));
+            // The shown card is centred at 540 1135: a short drag lets it snap back.
+            r = game.Run("drag 540 1135 580 1135") + game.Run("wait 1");
+            Assert.Contains("cardContainer/card/", r);
+            Assert.DoesNotContain("CardDismiss", r);
+            r = game.Run("drag 540 1135 540 1700") + game.Run("wait 2");
+            Assert.Contains("sound CardDismiss", r);
+            Assert.DoesNotContain("cardContainer/card/", r);
+            Assert.Contains($"playerTurnLabel: It's {next}'s turn!\n  cardsRemainingLabel: 6", r);
+            Assert.Contains("[table 5 cards]", game.Run("tap " + Top(r).at));
+        }
+
+        [Fact]
         public void GameSettingsShowTheGameAndEditPlayersHistorySoundAndExit()
         {
             var game = new Game();

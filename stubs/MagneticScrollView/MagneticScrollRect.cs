@@ -1,6 +1,6 @@
 // Stand-in for the MagneticScrollView asset's MagneticScrollRect and SwipeDetection: a horizontal
 // snapping scroll over the active children of its viewport, with a selected index. Elements are
-// placed by anchoredPosition (the selected one centred); a change settles over a few frames.
+// placed by anchoredPosition on one row (the selected one centred); a change settles over a few frames.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -81,7 +81,7 @@ namespace MagneticScrollView
                 if (elements[i] == null) continue;
                 float d = i - pos;
                 if (Circular) { d = Mathf.Repeat(d + n / 2f, n) - n / 2f; }
-                elements[i].anchoredPosition = new Vector2(d * step, elements[i].anchoredPosition.y);
+                elements[i].anchoredPosition = new Vector2(d * step, 0);
             }
         }
 

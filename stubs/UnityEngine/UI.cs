@@ -10,7 +10,28 @@ using UnityEngine.UI;
 
 namespace UnityEngine
 {
-    public class Canvas : Behaviour { }
+    /// <summary>A Screen Space - Camera canvas: setting worldCamera lays the screen's pixels over the camera's
+    /// view, planeDistance in front of it (the camera stays where it is, so this is done once).</summary>
+    [RequireComponent(typeof(RectTransform))]
+    public class Canvas : Behaviour
+    {
+        private Camera cameraOfCanvas;
+        public float planeDistance = 100;
+
+        public Camera worldCamera
+        {
+            get => cameraOfCanvas;
+            set
+            {
+                cameraOfCanvas = value;
+                var rect = (RectTransform)transform;
+                float scale = value.orthographicSize * 2 / Screen.height;
+                rect.sizeDelta = new Vector2(Screen.width, Screen.height);
+                rect.localScale = new Vector3(scale, scale, scale);
+                rect.position = value.transform.position + new Vector3(0, 0, planeDistance);
+            }
+        }
+    }
 
     [RequireComponent(typeof(RectTransform))]
     public class CanvasGroup : Behaviour
@@ -21,12 +42,13 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
-        /// <summary>Screen-space overlay canvas: world units are screen pixels.</summary>
+        /// <summary>The point seen through the camera (an orthographic one looking along z); without a camera
+        /// (a screen-space overlay canvas) world units are screen pixels.</summary>
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
-            var c = new Vector3[4];
-            rect.GetWorldCorners(c);
-            return screenPoint.x >= c[0].x && screenPoint.x <= c[2].x && screenPoint.y >= c[0].y && screenPoint.y <= c[2].y;
+            Vector3 local = rect.InverseTransformPoint(cam == null ? (Vector3)screenPoint : cam.ScreenToWorldPoint(screenPoint));
+            Rect r = rect.rect;
+            return local.x >= r.xMin && local.x <= r.xMax && local.y >= r.yMin && local.y <= r.yMax;
         }
     }
 }
@@ -79,8 +101,9 @@ namespace UnityEngine.EventSystems
             if (selected == go) return;
             GameObject old = selected;
             selected = go;
-            if (old != null) foreach (var s in old.GetComponents<Selectable>()) s.OnDeselectInternal();
-            if (go != null) foreach (var s in go.GetComponents<Selectable>()) s.OnSelectInternal();
+            // As ExecuteEvents does, only active and enabled handlers get the event.
+            if (old != null) foreach (var s in old.GetComponents<Selectable>().Where(s => s.isActiveAndEnabled)) s.OnDeselectInternal();
+            if (go != null) foreach (var s in go.GetComponents<Selectable>().Where(s => s.isActiveAndEnabled)) s.OnSelectInternal();
         }
 
         private PointerEventData pointer;
@@ -131,21 +154,21 @@ namespace UnityEngine.EventSystems
             if (dragging) Send<IDragHandler>(pointer.pointerDrag, h => h.OnDrag(pointer));
         }
 
-        /// <summary>The topmost (last drawn) active UI rect of a canvas under the point; a CanvasGroup that
-        /// doesn't block raycasts hides its subtree. Canvases are screen-space overlay: world units are pixels.</summary>
+        /// <summary>The topmost (last drawn) active UI rect of a canvas under the point, seen through the canvas's
+        /// camera; a CanvasGroup that doesn't block raycasts hides its subtree.</summary>
         private static GameObject Raycast(Vector2 at)
         {
             GameObject hit = null;
             foreach (GameObject root in Host.SceneObjects.Where(o => o.transform.parent == null && o.GetComponent<Canvas>() != null).ToArray())
-                hit = Raycast(root.transform, at, hit);
+                hit = Raycast(root.transform, at, root.GetComponent<Canvas>().worldCamera, hit);
             return hit;
         }
 
-        private static GameObject Raycast(Transform t, Vector2 at, GameObject hit)
+        private static GameObject Raycast(Transform t, Vector2 at, Camera cam, GameObject hit)
         {
             if (!t.gameObject.activeSelf || t.GetComponents<CanvasGroup>().Any(g => g.enabled && !g.blocksRaycasts)) return hit;
-            if (t is RectTransform r && r.rect.width > 0 && r.rect.height > 0 && RectTransformUtility.RectangleContainsScreenPoint(r, at, null)) hit = t.gameObject;
-            foreach (Transform child in t) hit = Raycast(child, at, hit);
+            if (t is RectTransform r && r.rect.width > 0 && r.rect.height > 0 && RectTransformUtility.RectangleContainsScreenPoint(r, at, cam)) hit = t.gameObject;
+            foreach (Transform child in t) hit = Raycast(child, at, cam, hit);
             return hit;
         }
 
