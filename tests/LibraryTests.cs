@@ -224,6 +224,14 @@ namespace Tests
             Assert.Equal((0f, 0, 2), (group.alpha, ins, outs));
             fader.FadeTo(0.5f, 0);
             Assert.Equal((0.5f, true), (group.alpha, group.interactable));
+            fader.FadeOut();
+            Host.Step(3);
+            fader.gameObject.SetActive(false); // the fade cut short ends at its target
+            fader.gameObject.SetActive(true);
+            Assert.Equal(0f, group.alpha);
+            fader.FadeIn();
+            Host.Run(0.5f);
+            Assert.Equal(1f, group.alpha);
         }
 
         [Fact]
@@ -234,7 +242,8 @@ namespace Tests
             Host.LoadScene(() =>
             {
                 new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
-                design = Put<CanvasAspectScaler>("Design").Set("designSize", new Vector2(1080, 1080));
+                // The scaler brings its Canvas, and the Canvas its RectTransform.
+                design = new GameObject("Design", typeof(CanvasAspectScaler)).GetComponent<CanvasAspectScaler>().Set("designSize", new Vector2(1080, 1080));
                 own = Put<CanvasAspectScaler>("Own");
                 ((RectTransform)own.transform).sizeDelta = new Vector2(1000, 1000);
                 ui = Put<UIManager>("UIManager");
@@ -388,7 +397,7 @@ namespace Tests
                 return t;
             }
             string Pixels(Texture2D t) => $"{t.width}x{t.height} " + string.Join(",", t.GetPixels32().Select(c => c.r));
-            foreach (var (degrees, rotated) in new[] { (90, "2x3 3,0,4,1,5,2"), (180, "3x2 5,4,3,2,1,0"), (-90, "2x3 2,5,1,4,0,3"), (360, "3x2 0,1,2,3,4,5") })
+            foreach (var (degrees, rotated) in new[] { (90, "2x3 3,0,4,1,5,2"), (180, "3x2 5,4,3,2,1,0"), (-90, "2x3 2,5,1,4,0,3"), (-180, "3x2 5,4,3,2,1,0"), (-270, "2x3 3,0,4,1,5,2"), (360, "3x2 0,1,2,3,4,5") })
             {
                 var t = Tex();
                 t.RotateTexture(degrees);

@@ -32,7 +32,8 @@ namespace MivoNor.Utils
         //rotate texture counter clockwise
         public static void RotateTexture(this Texture2D tex, int counterClockwiseDegrees)
         {
-            counterClockwiseDegrees %= 360;
+            // Into 0..359, so a negative angle turns the same way as its positive equal.
+            counterClockwiseDegrees = (counterClockwiseDegrees % 360 + 360) % 360;
             if (counterClockwiseDegrees % 360 == 0) return;
 
             int oldWidth = (((counterClockwiseDegrees / 90) % 2 == 0) ? tex.width : tex.height);

@@ -39,8 +39,10 @@ namespace MivoNor.UI.Utils
 
         protected void OnDisable()
         {
-            // Restore alpha to the default value if the MonoBehaviour is disabled
-            FadeTo(lastTargetAlpha, 0);
+            // A fade cut short by disabling ends at once at its target alpha
+            StopAllCoroutines();
+            isFading = false;
+            canvasGroup.alpha = lastTargetAlpha;
         }
 
         protected void OnDestroy()
