@@ -42,9 +42,7 @@ namespace Example
             Btn(share, "closeButton", decks, "HideShareMessage");
             decks.Set("deckTitleLabel", UI("deckTitleLabel", share, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>())
                  .Set("shareCodeStatus", UI("shareCodeStatus", share, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
-            CardUI previewCard = CardView(decks, "card", interactable: true);
-            Btn(previewCard, null, previewCard, "Pressed");
-            CardContainer(decks, "cardContainer", previewCard).GetComponent<Button>().onClick.Wire(decks, "HideCard");
+            CardContainer(decks, "cardContainer", CardView(decks, "card")).GetComponent<Button>().onClick.Wire(decks, "HideCard");
 
             foreach (Deck deck in Db.Decks) StoreItem(store.content, deck);
 

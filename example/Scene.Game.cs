@@ -61,7 +61,7 @@ namespace Example
                 .Set("historyKingsRemainingLabel", kingsLeft.GetComponent<TextMeshProUGUI>()).Set("historyKingsRemainingRect", kingsLeft.transform)
                 .Set("historyItemContainer", history.content).Set("historyScrollRectTransform", history.transform)
                 .Set("historyScrollCanvasGroup", history.gameObject.Add<CanvasGroup>());
-            CardUI gameCard = CardView(game, "card", interactable: true);
+            CardUI gameCard = CardView(game, "card");
             // The rule layout holds the card's name and rule; the king layout its own title.
             var rule = UI("ruleContainer", gameCard);
             gameCard.Set("ruleContainer", rule).Set("kingContainer", UI("kingContainer", gameCard))
@@ -69,7 +69,6 @@ namespace Example
                 .Set("ruleLabel", UI("ruleLabel", rule, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
             Label(gameCard.Get<GameObject>("kingContainer"), "title", "King");
             CardContainer(game, "cardContainer", gameCard).GetComponent<Button>().onClick.Wire(game, "OnCardContainerPressed");
-            gameCard.gameObject.AddComponent<Button>().onClick.Wire(gameCard, "Pressed");
 
             var settings = AddScreen<GameSettingsModal>(ui, "gameSettingsModal");
             settings.Set("usedKing", new Color(0.9f, 0.75f, 0.2f)).Set("playerItemPrefab", playerPrefab)

@@ -121,9 +121,7 @@ namespace Example
             MenuScreen menu = AddScreen<MenuScreen>(ui, "menuScreen", null);
             menu.GetComponent<Animator>().controller = new AnimatorController().Layer("Base").Layer("Card").AddState("MenuScreen_CardOpen", "CardIsOpen", true);
             menu.Set("shakeDetectionThreshold", 2.5f);
-            CardUI menuCard = CardView(menu, "card", interactable: true);
-            CardContainer(menu, "cardContainer", menuCard).GetComponent<Button>().onClick.Wire(menu, "CardContainerTapped");
-            Btn(menuCard, null, menuCard, "Pressed");
+            CardContainer(menu, "cardContainer", CardView(menu, "card")).GetComponent<Button>().onClick.Wire(menu, "CardContainerTapped");
             canvas.GetComponent<ScreenManager>().Set("initialScreen", menu);
 
             AddScreen<AboutScreen>(ui, "aboutScreen", "ReturnToMainMenu");
@@ -170,17 +168,16 @@ namespace Example
             screen.gameObject.AddComponent<AndroidBackButtonHelper>().Set("onBackPressed", onBack);
         }
 
-        /// <summary>A card face (CardUI) stored in the owner's field; interactable ones, picked by their collider, can be flicked away.</summary>
-        private static CardUI CardView(Component owner, string field, bool interactable)
+        /// <summary>A shown card face (CardUI) stored in the owner's field: a tap presses it, and a drag, picking it by its
+        /// collider, can flick it away.</summary>
+        private static CardUI CardView(Component owner, string field)
         {
             var go = UI(field, owner, typeof(CardUI));
             ((RectTransform)go.transform).sizeDelta = new Vector2(600, 840);
-            if (interactable)
-            {
-                go.AddComponent<CardUIInteractable>().Set("interactable", true);
-                go.AddComponent<BoxCollider2D>().size = new Vector2(600, 840);
-            }
+            go.AddComponent<CardUIInteractable>().Set("interactable", true);
+            go.AddComponent<BoxCollider2D>().size = new Vector2(600, 840);
             var card = go.GetComponent<CardUI>();
+            Btn(card, null, card, "Pressed");
             owner.Set(field, card);
             return card;
         }

@@ -11,12 +11,11 @@ using UnityEngine.UI;
 namespace UnityEngine
 {
     /// <summary>A Screen Space - Camera canvas: setting worldCamera lays the screen's pixels over the camera's
-    /// view, planeDistance in front of it (the camera stays where it is, so this is done once).</summary>
+    /// view, 100 units (the default plane distance) in front of it; the camera stays where it is, so this is done once.</summary>
     [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
         private Camera cameraOfCanvas;
-        public float planeDistance = 100;
 
         public Camera worldCamera
         {
@@ -28,7 +27,7 @@ namespace UnityEngine
                 float scale = value.orthographicSize * 2 / Screen.height;
                 rect.sizeDelta = new Vector2(Screen.width, Screen.height);
                 rect.localScale = new Vector3(scale, scale, scale);
-                rect.position = value.transform.position + new Vector3(0, 0, planeDistance);
+                rect.position = value.transform.position + new Vector3(0, 0, 100);
             }
         }
     }
