@@ -169,7 +169,10 @@ public class CardContainer : MonoBehaviour
 			cardUIRect.DOAnchorPos(new Vector2(rectTransform.anchoredPosition.x, tweenOnPosition), tweenTime).OnComplete(() =>
 			{
 				// cardUI is only assigned in non-scrollable mode.
-				cardUI.CanInteract = true;
+				if (cardUI != null)
+				{
+					cardUI.CanInteract = true;
+				}
 				ShowComplete();
 			}).Play();
 		}
@@ -367,18 +370,18 @@ public class CardContainer : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Wraps by one list length only, so offsets must stay within one length of current. Short
-	/// lists repeat cards across the views.
+	/// Wraps by as many list lengths as the offset needs, so short lists repeat cards across the
+	/// views.
 	/// </summary>
 	private Card GetCardFromCurrent(int differenceFromCurrent)
 	{
 		int cardNumberToWatch = currentCardIndex + differenceFromCurrent;
 
-		if (cardNumberToWatch >= cardList.Count)
+		while (cardNumberToWatch >= cardList.Count)
 		{
 			cardNumberToWatch -= cardList.Count;
 		}
-		else if (cardNumberToWatch < 0)
+		while (cardNumberToWatch < 0)
 		{
 			cardNumberToWatch += cardList.Count;
 		}

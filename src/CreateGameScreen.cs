@@ -604,8 +604,8 @@ public class CreateGameScreen : UIScreen
         // Polls every 0.1s and finishes only once two readings in a row match.
         while (prevKeyboardHeight != Utils.GetKeyboardHeight())
         {
-            yield return new WaitForSeconds(0.1f);
             prevKeyboardHeight = Utils.GetKeyboardHeight();
+            yield return new WaitForSeconds(0.1f);
         }
     }
 

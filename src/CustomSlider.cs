@@ -74,6 +74,11 @@ public class CustomSlider : MonoBehaviour
 
 	public void OnClick(BaseEventData data)
 	{
+		if (!interactable)
+		{
+			return;
+		}
+
 		// A release within 10 pixels of the press counts as a tap and flips the state; farther
 		// counts as a drag.
 		if (Vector2.Distance((data as PointerEventData).position, clickStartPosition) < maxDragDelta)
@@ -117,6 +122,8 @@ public class CustomSlider : MonoBehaviour
 		if (!interactable || !gameObject.activeInHierarchy)
 		{
 			sliderValue = target;
+			// An inactive slider picks the value up in OnEnable.
+			if (gameObject.activeInHierarchy) UpdateAnimator();
 			return;
 		}
 

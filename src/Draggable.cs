@@ -104,11 +104,12 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IEventSystemHandler, 
                 UIManager.Instance.DeckBuildingScreen.AddCardToDeck(deckBuilding.CardUI.CardInfo, ParentToReturnTo);
             }
 
-            // Anim
+            // Anim; the callback keeps this drag's copy, as a new drag replaces cardCopy
+            GameObject droppedCopy = cardCopy;
             cardCopy.transform.DOScale(0f, 0.1f).OnComplete(() =>
             {
                 AudioController.Instance.CardDismiss();
-                Destroy(cardCopy.gameObject);
+                Destroy(droppedCopy.gameObject);
             });
 
             deckBuilding.Button.interactable = true;

@@ -69,7 +69,7 @@ public class GameSettingsModal : UIModal
 	{
 		base.Awake();
         // Set the z so that it doesn't jump down behind
-        (transform as RectTransform).anchoredPosition = new Vector3(transform.position.x, transform.position.y, -200);
+        transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, -200);
 	}
 
 	/// <summary>
@@ -260,8 +260,8 @@ public class GameSettingsModal : UIModal
 
     private void ToggleShowPlayers(bool forceClose = false, bool forceOpen = false, bool noSound = false)
 	{
-		// Ignores toggles while the arrow rotation runs; the flag is cleared in that tween's
-		// OnComplete.
+		// Ignores toggles while the arrow rotation runs; the flag is set where that tween starts
+		// and cleared in its OnComplete.
 		if (isPlayerContainerTweening)
         {
 			return;
@@ -296,6 +296,7 @@ public class GameSettingsModal : UIModal
 					{
 						isPlayerContainerTweening = false;
 					});
+					isPlayerContainerTweening = true;
 				}
             }
 
@@ -333,6 +334,7 @@ public class GameSettingsModal : UIModal
 				{
 					isPlayerContainerTweening = false;
 				});
+				isPlayerContainerTweening = true;
 			}
 
 			addPlayerButton.DOKill(complete: false);
@@ -456,8 +458,8 @@ public class GameSettingsModal : UIModal
 		// Polls every 0.1 seconds and returns once two readings match.
 		while (prevKeyboardHeight != Utils.GetKeyboardHeight())
 		{
-			yield return new WaitForSeconds(0.1f);
 			prevKeyboardHeight = Utils.GetKeyboardHeight();
+			yield return new WaitForSeconds(0.1f);
 		}
 	}
 
@@ -527,7 +529,5 @@ public class GameSettingsModal : UIModal
 	public void ToggleShowPlayers()
 	{
 		ToggleShowPlayers(forceClose: false, forceOpen: false);
-        // Set after the call, because the call returns early while the flag is true.
-        isPlayerContainerTweening = true;
     }
 }

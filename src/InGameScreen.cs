@@ -52,7 +52,7 @@ public class InGameScreen : UIScreen
     {
         base.Awake();
 
-        ((RectTransform)transform).anchoredPosition = new Vector3(transform.position.x, transform.position.y, -200f);
+        transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, -200f);
 
         _historyRect = historyLayoutElement.GetComponent<RectTransform>();
         _backButtonHelper = GetComponent<AndroidBackButtonHelper>();
@@ -76,7 +76,9 @@ public class InGameScreen : UIScreen
 
     private void OnApplicationFocus(bool focus)
     {
-        if (gameObject.activeSelf && !focus && IsShowingCard)
+        // OnCardHidden stays subscribed until the shown card has been handled; a king's kings-left
+        // animation keeps IsShowingCard true after that, with no card left to hide.
+        if (gameObject.activeSelf && !focus && IsShowingCard && cardContainer.OnHideComplete != null)
         {
             cardContainer.SetCardActive(false);
             OnCardHidden();

@@ -153,8 +153,8 @@ public class MenuScreen : UIScreen
         // Unsubscribes first, so the hide caused by the refresh does not clear isShowingCard.
         cardContainer.OnHideComplete -= HideCard;
 
+        // OnRefreshingCardHidden opens the new card.
         cardContainer.SetCardActive(false, OnRefreshingCardHidden);
-        OpenRandomCard();
     }
 
     private void OnRefreshingCardHidden()

@@ -23,6 +23,14 @@ public class MouseControl : MonoBehaviour
     joint.connectedBody = anchor;
   }
 
+  protected void OnDestroy()
+  {
+    TouchKitManager.OnPan -= OnPan;
+    TouchKitManager.OnPanComplete -= OnPanComplete;
+    TouchKitManager.OnLongPress -= OnLongPress;
+    TouchKitManager.OnPressComplete -= OnPressComplete;
+  }
+
   protected void LateUpdate()
   {
     if (hasControl)
@@ -46,7 +54,7 @@ public class MouseControl : MonoBehaviour
 
     // The joint's connected anchor is set at the hit point so the body hangs from where it was
     // touched.
-    if (Physics.Raycast(new Ray(mousePos, Vector3.forward), out RaycastHit hit))
+    if (Physics.Raycast(new Ray(mousePos, Vector3.forward), out RaycastHit hit) && hit.rigidbody != null)
     {
       hit.rigidbody.velocity = Vector3.zero;
       hit.rigidbody.angularVelocity = Vector3.zero;
@@ -78,7 +86,7 @@ public class MouseControl : MonoBehaviour
       transform.position = new Vector3(mousePos.x, mousePos.y, 0);
 
       // A pan without a grab tries to grab whatever lies under the finger.
-      if (Physics.Raycast(new Ray(mousePos, Vector3.forward), out RaycastHit hit))
+      if (Physics.Raycast(new Ray(mousePos, Vector3.forward), out RaycastHit hit) && hit.rigidbody != null)
       {
         hit.rigidbody.velocity = Vector3.zero;
         hit.rigidbody.angularVelocity = Vector3.zero;
@@ -104,8 +112,8 @@ public class MouseControl : MonoBehaviour
   }
 
   /// <summary>
-  /// Waits one physics step after release, then applies the average of the sampled velocities,
-  /// clamped to 30. With no samples the average is NaN.
+  /// Waits one physics step after release, then applies the average of the grab's sampled
+  /// velocities, clamped to 30, and clears them. With no samples the average is NaN.
   /// </summary>
   private IEnumerator CR_CheckReleaseVelocity(Rigidbody releaseBody)
   {
@@ -124,6 +132,7 @@ public class MouseControl : MonoBehaviour
     }
 
     releaseBody.velocity = avgVel;
+    lastConnectedVelocity.Clear();
   }
   #endregion
 

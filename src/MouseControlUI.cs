@@ -104,9 +104,7 @@ public class MouseControlUI : MonoBehaviour
     // If not, assume it's the Menu Screen just to destroy the card
     else
     {
-      // Without a UIManager, the raw screen position is passed as the point with no camera
-      // conversion.
-      var hitColliders = Physics2D.OverlapPointAll(tapLocation);
+      var hitColliders = Physics2D.OverlapPointAll(Camera.main.ScreenToWorldPoint(new Vector3(tapLocation.x, tapLocation.y, Camera.main.transform.position.z)));
       hitColliders = hitColliders.Where(c => c.GetComponent<CardInteraction>() != null).ToArray();
       if (hitColliders != null && hitColliders.Length > 0)
       {

@@ -72,7 +72,7 @@ public class MyDecksScreen : UIScreen
 		base.OnEnable();
 		_backButtonHelper.enabled = true;
 
-		ToggleDeleteDeckContainer(false);
+		deleteDeckContainer.SetActive(false);
 		HideShareMessage();
 
 		LoadCustom();

@@ -90,9 +90,10 @@ public class ScrollOrFlick : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
             isDragging = true;
             dragOffset = new Vector2(transform.position.x, transform.position.y) - _screenPoint;
             // Grabbing the card while it is returning or flying stops that tween so the drag takes
-            // over.
+            // over; its OnComplete is skipped, so its flag is cleared here.
             if (activeTween != null)
                 activeTween.Kill();
+            isTweening = isFlicking = false;
         }
         // Horizontal Drag
         else

@@ -221,11 +221,18 @@ namespace Tests
             var container = Builder.Get<CardContainer>("cardContainer");
             var scroll = container.Get<MagneticScrollRect>("magneticScrollRect");
             var views = container.Get<System.Collections.Generic.List<CardUI>>("cardUIList");
+            // The list mode has no single card view, as the inspector hides that field.
+            container.Set("cardUI", null);
+            int ready = 0;
+            container.OnShowComplete += () => ready++;
             // A swipe along the card scroll selects the next card and opens none.
             string shown = game.Run("drag 760 460 540 460");
             Assert.DoesNotContain("card0/", shown);
             Assert.DoesNotContain("exception", shown);
-            Assert.Contains("card0/nameLabel: Give Two", game.Run("tap 540 460"));
+            shown = game.Run("tap 540 460");
+            Assert.Contains("card0/nameLabel: Give Two", shown);
+            Assert.DoesNotContain("exception", shown);
+            Assert.Equal(1, ready);
             game.Run("call DeckBuildingScreen.OnCloseClicked");
             game.Run("call DeckBuildingCard#10.cardUI.Pressed");
             Assert.Equal("Three Fruits", container.CardToAdd.Name);
@@ -241,6 +248,47 @@ namespace Tests
             Assert.Same(container.CardToAdd, views[scroll.CurrentSelectedIndex].CardInfo);
             game.Run("call DeckBuildingScreen.AddToDeck");
             Assert.Equal(9, Builder.CardScroll.CurrentSelectedIndex);
+
+            // Two cards over five views: the views ahead and behind repeat them (+1, +2, -2, -1).
+            game.Run("call DeckBuildingCard#1.cardUI.Pressed");
+            Card[] two = { Card("Compliment"), Card("Give Two") };
+            container.PopulateList(two.ToList(), two[0]);
+            for (int i = 1; i <= 3; i++)
+            {
+                game.Run("call CardContainer.NextCardClicked");
+                Assert.Same(two[i % 2], container.CardToAdd);
+                Assert.Equal(new[] { 0, 1, 0, 0, 1 }.Select(n => two[(n + i) % 2]), Enumerable.Range(0, 5).Select(n => views[(scroll.CurrentSelectedIndex + n) % 5].CardInfo));
+            }
+        }
+
+        [Fact]
+        public void AFullscreenCardCaughtInItsFlickIsHeldAndTheListStepsOnAfterward()
+        {
+            using var game = NewDeck();
+            var container = Builder.Get<CardContainer>("cardContainer");
+            game.Run("tap 540 460");
+            CardUI card = container.Get<System.Collections.Generic.List<CardUI>>("cardUIList")[0];
+            float At() => Camera.main.WorldToScreenPoint(card.transform.position).y;
+            void Finger(TouchPhase phase, float y)
+            {
+                Input.touches = new[] { new Touch { fingerId = 1, position = new Vector2(540, y), phase = phase } };
+                UnityEngine.EventSystems.EventSystem.current.Pointer(Input.touches[0]);
+                game.Session.Frames(1);
+            }
+            // A fast flick up, caught a frame later and brought back to where it rested.
+            float rest = At(), y = rest;
+            Finger(TouchPhase.Began, y);
+            for (int i = 0; i < 5; i++) Finger(TouchPhase.Moved, y += 40);
+            Finger(TouchPhase.Ended, y);
+            Finger(TouchPhase.Began, y = At());
+            while (At() > rest + 5) Finger(TouchPhase.Moved, y -= 10);
+            for (int i = 0; i < 6; i++) Finger(TouchPhase.Stationary, y);
+            Finger(TouchPhase.Ended, y);
+            Input.touches = new Touch[0];
+            Assert.Single(Regex.Matches(game.Run("wait 1"), "sound CardDismiss"));
+            Assert.False(container.IsInteracting());
+            game.Run("call CardContainer.NextCardClicked");
+            Assert.Equal("Give Two", container.CardToAdd.Name);
         }
 
         [Fact]

@@ -173,6 +173,10 @@ namespace Tests
 
             GameManager.Instance.GameDuration = 3725;
             Assert.Contains("gameDurationLabel: 1h 2m", game.Run("call InGameScreen.OpenGameSettings"));
+            // A player added to the closed list opens it; the arrow then closes it and opens it again.
+            game.Run("call GameSettingsModal.AddPlayer");
+            Assert.Contains("sound ContainerCollapse", game.Run("call GameSettingsModal.ToggleShowPlayers"));
+            Assert.Contains("sound ContainerExpand", game.Run("call GameSettingsModal.ToggleShowPlayers"));
             game.Run("call GameSettingsModal.showHistorySlider.OnClick");
             Assert.False(GameManager.Instance.ShowHistory);
             Assert.Equal(-75, Screen.Get<RectTransform>("historyContainer").anchoredPosition.y);
@@ -231,7 +235,8 @@ namespace Tests
             Animator cup = Screen.Get<Animator>("cupAnimator");
             Assert.Contains("historyKingsRemainingLabel: 2 kings left", Play(game, "King"));
             Assert.Equal(1 / 3f, cup.GetFloat("FloatCompletionLevel"), 3);
-            string r = Play(game, "King");
+            // Put away during the kings-left animation: the king already counted is not counted again.
+            string r = game.Run("call InGameScreen.ShowCard King false") + game.Run(Hide) + game.Run("focus off") + game.Run("wait 2");
             Assert.Contains("historyKingsRemainingLabel: 1 king left", r);
             Assert.Single(Regex.Matches(r, "haptic ImpactHeavy"));
             Assert.Equal(2 / 3f, cup.GetFloat("FloatCompletionLevel"), 3);
@@ -293,6 +298,15 @@ namespace Tests
             for (int n = 2; n <= 20; n++) game.Run("call CreateGameScreen.AddPlayer");
             Assert.Equal(20, Object.FindObjectsOfType<PlayerListItem>().Length);
             Assert.StartsWith("the button can't be tapped now", game.Run("call CreateGameScreen.AddPlayer"));
+            // A slider that is not interactable ignores taps, and a state set on it still shows.
+            var toggle = UIManager.Instance.CreateGameScreen.Get<CustomSlider>("playerToggle");
+            toggle.interactable = false;
+            game.Run("call CreateGameScreen.playerToggle.OnClick");
+            Assert.True(toggle.IsOn);
+            toggle.SetState(false);
+            Assert.Equal(0f, toggle.GetComponent<Animator>().GetFloat("Value"));
+            toggle.SetState(true);
+            toggle.interactable = true;
             game.Run("call CreateGameScreen.playerToggle.OnClick");
             Assert.Contains("[screen InGameScreen]", game.Run(start));
             Assert.False(GameManager.Instance.CurrentRules.IsUsingPlayers);

@@ -36,7 +36,8 @@ namespace Tests
             Card card = Game.One<CardUI>().CardInfo;
             Assert.Contains("nameLabel: " + card.Name, shown);
             Assert.Contains("ruleLabel: " + card.Rule, shown);
-            Assert.Contains("sound CardReveal", game.Run("shake"));
+            // A shake while the card is shown deals one new card in its place.
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(game.Run("shake"), "sound CardReveal"));
             Assert.DoesNotContain("nameLabel", game.Run("call MenuScreen.CardContainerTapped"));
             for (int i = 0; i < 20; i++)
             {

@@ -79,6 +79,8 @@ namespace Tests
             Host.LoadScene(() => Put<LocalizationManager>("Localization"));
             Assert.Equal(LocalizationManager.Language.fr, LocalizationManager.Instance.CurrentLanguage);
             Assert.Equal("matin", LocalizationManager.Instance.GetText("MobileAct_0026"));
+            LocalizationManager.Instance.ChangeLanguageTo(LocalizationManager.Language.jp);
+            Assert.Equal("ja-JP", LocalizationManager.Instance.CurrentCulture.Name);
         }
 
         [Fact]
@@ -178,6 +180,16 @@ namespace Tests
             flow.ResetToFirstPanel();
             flow.GoToPreviousPanel(); // no history
             Assert.Equal(("A ", 7), (State(), changes));
+
+            // Opened at a later panel, the first one is closed too.
+            Host.LoadScene(() =>
+            {
+                flow = Put<PanelFlow>("Flow2");
+                p = "EFG".Select(c => Put<CanvasGroup>(c.ToString(), flow)).ToArray();
+                flow.Set("panels", p).openAtStart = p[2];
+            });
+            Host.Step();
+            Assert.Equal(("G ", 2), (State(), flow.CurrentPanelIndex));
         }
 
         [Fact]
@@ -516,6 +528,17 @@ namespace Tests
             Press(100, 100); // beside the card
             Assert.Same(anchor, joint.connectedBody);
             Release(100, 100);
+            // A fixed collider with no body is neither grabbed by a press nor by a pan.
+            var wall = new GameObject("Wall", typeof(BoxCollider)).GetComponent<BoxCollider>();
+            wall.transform.position = new Vector3(0, 4, 0.005f);
+            wall.size = new Vector3(3, 1, 0.01f);
+            Press(540, 1728);
+            Release(540, 1728);
+            Finger(TouchPhase.Began, 500, 1728);
+            for (int i = 1; i <= 4; i++) Finger(TouchPhase.Moved, 500 + 20 * i, 1728);
+            Release(580, 1728);
+            Assert.Same(anchor, joint.connectedBody);
+            Assert.DoesNotContain(log, l => l.Contains("exception"));
             Press(540, 960);
             Assert.Same(body, joint.connectedBody);
             for (int i = 1; i <= 15; i++) Finger(TouchPhase.Moved, 540 + 10 * i, 960);
@@ -530,6 +553,45 @@ namespace Tests
             for (int i = 1; i <= 14; i++) Finger(TouchPhase.Moved, 690, 960 - 150 * i);
             Release(690, 960 - 150 * 14);
             Assert.InRange((body.velocity - new Vector3(0, -30, 0)).magnitude, 0, 1e-3f);
+
+            // Once the hand is gone, a press on the card no longer reaches it.
+            body.velocity = Vector3.zero;
+            body.position = new Vector3(0, 0, 0.005f);
+            UnityEngine.Object.Destroy(joint.gameObject);
+            Host.Step();
+            Press(540, 960);
+            Assert.Same(anchor, joint.connectedBody);
+            Release(540, 960);
+        }
+
+        [Fact]
+        public void MouseControlUIRemovesATappedTableCardWhereNoUIManagerRuns()
+        {
+            GameObject card = null;
+            Host.LoadScene(() =>
+            {
+                new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }.transform.position = new Vector3(0, 0, -10);
+                new GameObject("TouchKitManager", typeof(TouchKitManager));
+                new GameObject("MouseControl", typeof(MouseControlUI));
+                // A 1 x 1.4 card at world 2 3: screen 924 1536.
+                card = new GameObject("Card", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(CardInteraction));
+                card.transform.position = new Vector3(2, 3, -1);
+                card.GetComponent<BoxCollider2D>().size = new Vector2(1, 1.4f);
+            });
+            void Tap(float x, float y)
+            {
+                foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+                {
+                    Input.touches = new[] { new Touch { fingerId = 1, position = new Vector2(x, y), phase = phase } };
+                    Host.Step();
+                }
+                Input.touches = new Touch[0];
+                Host.Step(2);
+            }
+            Tap(540, 960);
+            Assert.True(card != null);
+            Tap(924, 1536);
+            Assert.True(card == null);
         }
 
         [Fact]

@@ -46,6 +46,7 @@ namespace MivoNor.Localization
                 {
                     case Language.en: return new CultureInfo("en-AU");
                     case Language.fr: return new CultureInfo("fr-FR");
+                    case Language.jp: return new CultureInfo("ja-JP");
                     default: return new CultureInfo(currentLanguage.ToString());
                 }
             }

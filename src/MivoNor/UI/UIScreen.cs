@@ -145,8 +145,8 @@ namespace MivoNor.UI
             }
 
             // Reached both when opening finishes and when it is interrupted. The callback and
-            // OnShow fire in either case.
-            state = AnimState.Open;
+            // OnShow fire in either case; an interrupting close keeps its Closing state.
+            if (isPropOpen) state = AnimState.Open;
             if (callback != null) callback();
             if (OnShow != null) OnShow();
         }

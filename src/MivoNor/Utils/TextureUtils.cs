@@ -15,6 +15,8 @@ namespace MivoNor.Utils
             RenderTexture.active = currentRT;
             tex.ReadPixels(texR, 0, 0, true);
             RenderTexture.active = null;
+            Object.Destroy(currentRT);
+            tex.Apply(true);
             return tex;
         }
 
@@ -26,6 +28,7 @@ namespace MivoNor.Utils
             RenderTexture.active = currentRT;
             tex.ReadPixels(texR, 0, 0, true);
             RenderTexture.active = null;
+            Object.Destroy(currentRT);
             tex.Apply(true);
         }
 

@@ -54,7 +54,7 @@ namespace MivoNor.UI.Utils
             if (openAtStart != null)
             {
                 // Start off closing all off
-                for (int i = 1; i < panels.Length; i++)
+                for (int i = 0; i < panels.Length; i++)
                 {
                     panels[i].gameObject.SetActive(false);
                 }
