@@ -269,12 +269,12 @@ public class CreateGameScreen : UIScreen
             // duplicates and show this message before the blank-name one.
             if(allPlayerNames.Count != allPlayerNames.Distinct().Count())
             {
-                messageController.ShowMessage("Please ensure there are no duplicate player names.", MessageController.MessageType.Error, 5);
+                messageController.ShowMessage(Constants.DUPLICATE_PLAYERS, MessageController.MessageType.Error, 5);
                 return false;
             }
             else if (playerItems.Count < 2)
             {
-                messageController.ShowMessage("Please enter at least 2 player's names.", MessageController.MessageType.Error, 5);
+                messageController.ShowMessage(Constants.ENTER_MORE_PLAYERS, MessageController.MessageType.Error, 5);
                 return false;
             }
             else
@@ -283,7 +283,7 @@ public class CreateGameScreen : UIScreen
                 {
                     if (string.IsNullOrWhiteSpace(playerItems[i].PlayerName))
                     {
-                        messageController.ShowMessage("Please ensure all player names are filled.", MessageController.MessageType.Error, 5);
+                        messageController.ShowMessage(Constants.INVALID_PLAYERS, MessageController.MessageType.Error, 5);
                         return false;
                     }
                 }
@@ -382,7 +382,7 @@ public class CreateGameScreen : UIScreen
 
     public void HandleLockedDeckSelected(Deck deck, UnityAction onTap)
     {
-        messageController.ShowMessage($"Hold up! You don't own the {deck.Name} deck. Click here to purchase it.", MessageController.MessageType.Error, 5, onTap);
+        messageController.ShowMessage(string.Format(Constants.DECK_NOT_PURCHASED, deck.Name), MessageController.MessageType.Error, 5, onTap);
     }
 
     #endregion Deck Methods

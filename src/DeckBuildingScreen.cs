@@ -214,7 +214,7 @@ public class DeckBuildingScreen : UIScreen
         // already make 100.
         if(GetCardCount() >= 100)
         {
-            messageController.ShowMessage("Custom decks can have a maximum of 100 cards.", MessageController.MessageType.Error);
+            messageController.ShowMessage(Constants.DECK_FULL, MessageController.MessageType.Error);
             return;
         }
 
@@ -438,7 +438,7 @@ public class DeckBuildingScreen : UIScreen
 
         if (deckScrollCards.Count < minCardCount)
         {
-            messageController.ShowMessage("You cannot create an empty deck.", MessageController.MessageType.Error);
+            messageController.ShowMessage(Constants.DECK_EMPTY, MessageController.MessageType.Error);
             return;
         }
 
@@ -450,7 +450,7 @@ public class DeckBuildingScreen : UIScreen
             {
                 if (deckName == CardManager.Instance.CustomDecks[i].Name && currentDeck != CardManager.Instance.CustomDecks[i])
                 {
-                    messageController.ShowMessage(string.Format("You already have a deck named {0}. Please enter a new name.", deckName),
+                    messageController.ShowMessage(string.Format(Constants.DUPLICATE_DECK_NAMES, deckName),
                                                   MessageController.MessageType.Error);
                     return;
                 }
@@ -462,7 +462,7 @@ public class DeckBuildingScreen : UIScreen
             {
                 if (deckName == CardManager.Instance.CustomDecks[i].Name)
                 {
-                    messageController.ShowMessage(string.Format("You already have a deck named {0}. Please enter a new name.", deckName),
+                    messageController.ShowMessage(string.Format(Constants.DUPLICATE_DECK_NAMES, deckName),
                                                   MessageController.MessageType.Error);
                     return;
                 }
@@ -489,7 +489,7 @@ public class DeckBuildingScreen : UIScreen
 
         Deck createdDeck = CardManager.Instance.AddCustomDeck(deckName, customDeck, currentDeck);
 
-        string editString = currentDeck == null ? "{0} has been created successfully." : "{0} has been updated successfully.";
+        string editString = currentDeck == null ? Constants.NEW_DECK : Constants.EDITED_DECK;
 
         UIManager.Instance.MyDecksScreen.OpenToCustom(createdDeck, editString, shareDeck);
 

@@ -44,7 +44,7 @@ public class DeckListItem : MonoBehaviour
 
         Deck = deck;
         // Locked decks get a lock sprite appended after the name, e.g. "Party <sprite ...>".
-        deckName.text = !deck.IsUnlocked ? string.Format("{0} {1}", deck.Name, "<sprite=\"Icon - Lock@3x\" index=0>") : deck.Name;
+        deckName.text = !deck.IsUnlocked ? string.Format("{0} {1}", deck.Name, Constants.FONT_ICON_LOCK) : deck.Name;
         deckName.font = isCurrent ? boldFont : defaultFont;
 
         if (!deck.IsUnlocked)
@@ -93,7 +93,7 @@ public class DeckListItem : MonoBehaviour
         _canvasGroup.interactable = false;
 
         //.::Lock down the interface and offer feedback::.
-        UIManager.Instance.CreateGameScreen.Messenger.ShowMessage("Purchasing...");
+        UIManager.Instance.CreateGameScreen.Messenger.ShowMessage(Constants.PURCHASING);
         // Reads the cached field directly, so it relies on CanvasGroup having been read already,
         // as Init does.
         UIManager.Instance.CreateGameScreen.SetCanvasInteractable(false);
@@ -110,7 +110,7 @@ public class DeckListItem : MonoBehaviour
             Init(Deck, false);
             UIManager.Instance.CreateGameScreen.SelectDeck(this);
 
-            UIManager.Instance.CreateGameScreen.Messenger.ShowMessage("Purchase success!", MessageController.MessageType.Notification, 3f);
+            UIManager.Instance.CreateGameScreen.Messenger.ShowMessage(Constants.PURCHASE_SUCCESS, MessageController.MessageType.Notification, 3f);
             AudioController.Instance.DeckSuccess();
         }
 
@@ -132,7 +132,7 @@ public class DeckListItem : MonoBehaviour
         }
         else
         {
-            UIManager.Instance.CreateGameScreen.Messenger.ShowMessage("Purchase failed.", MessageController.MessageType.Error, 3f);
+            UIManager.Instance.CreateGameScreen.Messenger.ShowMessage(Constants.PURCHASE_FAILED, MessageController.MessageType.Error, 3f);
         }
 
         //.::Free to use again::.

@@ -61,7 +61,7 @@ public class DeckStoreItem : MonoBehaviour
         purchaseButton.interactable = false;
 
         //.::Lock down the interface and offer feedback::.
-        UIManager.Instance.MyDecksScreen.Messenger.ShowMessage("Purchasing...");
+        UIManager.Instance.MyDecksScreen.Messenger.ShowMessage(Constants.PURCHASING);
         UIManager.Instance.MyDecksScreen.SetCanvasInteractable(false);
     }
 
@@ -76,7 +76,7 @@ public class DeckStoreItem : MonoBehaviour
             // Previews are reloaded because the deck's unlock state changed.
             LoadPreviewCards();
 
-            UIManager.Instance.MyDecksScreen.Messenger.ShowMessage("Purchase success!", MessageController.MessageType.Notification, 3f);
+            UIManager.Instance.MyDecksScreen.Messenger.ShowMessage(Constants.PURCHASE_SUCCESS, MessageController.MessageType.Notification, 3f);
             AudioController.Instance.DeckSuccess();
         }
 
@@ -93,7 +93,7 @@ public class DeckStoreItem : MonoBehaviour
         }
         else
         {
-            UIManager.Instance.MyDecksScreen.Messenger.ShowMessage("Purchase failed.", MessageController.MessageType.Error, 3f);
+            UIManager.Instance.MyDecksScreen.Messenger.ShowMessage(Constants.PURCHASE_FAILED, MessageController.MessageType.Error, 3f);
         }
 
         //.::Free to use again::.
@@ -117,7 +117,7 @@ public class DeckStoreItem : MonoBehaviour
                 purchaseButton.gameObject.SetActive(!isOwned);
                 deckLock.SetActive(!isOwned);
 
-                costLabel.text = $"Buy {product.metadata.localizedPriceString} <sprite=\"Icon - Forward Arrow@3x\" index=0>";
+                costLabel.text = $"Buy {product.metadata.localizedPriceString} {Constants.FONT_ICON_FORWARD_ARROW}";
 
                 //.::Purchased but still locked locally, so unlock it::.
                 if (isOwned && !deck.IsUnlocked) CardManager.Instance.UnlockDeck(deck);

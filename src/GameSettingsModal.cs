@@ -372,13 +372,13 @@ public class GameSettingsModal : UIModal
 
         if (playerNames.Count != playerNames.Distinct().Count())
         {
-            messageController.ShowMessage("Please ensure there are no duplicate player names.", MessageController.MessageType.Error, 5);
+            messageController.ShowMessage(Constants.DUPLICATE_PLAYERS, MessageController.MessageType.Error, 5);
             return false;
         }
 
         if (playerItems.Count < 2)
         {
-            messageController.ShowMessage("Please enter at least 2 player's names.", MessageController.MessageType.Error, 5);
+            messageController.ShowMessage(Constants.ENTER_MORE_PLAYERS, MessageController.MessageType.Error, 5);
             return false;
         }
 
@@ -386,7 +386,7 @@ public class GameSettingsModal : UIModal
         {
             if (string.IsNullOrWhiteSpace(playerItems[i].PlayerName))
             {
-                messageController.ShowMessage("Please ensure all player names are filled.", MessageController.MessageType.Error, 5);
+                messageController.ShowMessage(Constants.INVALID_PLAYERS, MessageController.MessageType.Error, 5);
                 return false;
             }
         }

@@ -172,7 +172,7 @@ public class MyDecksScreen : UIScreen
 			}
 			else
 			{
-				shareCodeStatus.text = "No internet connection.";
+				shareCodeStatus.text = Constants.NO_INTERNET;
 			}
 		}
 		else
@@ -224,7 +224,7 @@ public class MyDecksScreen : UIScreen
 		if (on)
 		{
 			// itemToRemove must be non-null when on is true.
-			deleteDeckLabel.text = $"Are you sure you want to delete {itemToRemove.Deck.Name}?";
+			deleteDeckLabel.text = string.Format(Constants.DELETE_DECK, itemToRemove.Deck.Name);
 			confirmDeleteButton.onClick.RemoveAllListeners();
 			confirmDeleteButton.onClick.AddListener(() => RemoveCustomItem(itemToRemove));
 		}
@@ -352,17 +352,17 @@ public class MyDecksScreen : UIScreen
 	public void RestorePurchases()
 	{
 		// A duration of -1 is passed so the notice stays until the result message replaces it.
-		messageController.ShowMessage("Restoring purchases...", MessageController.MessageType.Notification, -1f);
+		messageController.ShowMessage(Constants.RESTORE_PURCHASE_INITIATED, MessageController.MessageType.Notification, -1f);
 
 		MonoSingleton<CodelessIAPHelper>.Instance.RestorePurchases((bool wasSuccess) =>
 		{
 			if (wasSuccess)
 			{
-				messageController.ShowMessage("Purchases restored.", MessageController.MessageType.Notification, 3f);
+				messageController.ShowMessage(Constants.RESTORE_PURCHASE_SUCCESS, MessageController.MessageType.Notification, 3f);
 			}
 			else
 			{
-				messageController.ShowMessage("Restoring purchases failed.", MessageController.MessageType.Error, 3f);
+				messageController.ShowMessage(Constants.RESTORE_PURCHASE_FAILED, MessageController.MessageType.Error, 3f);
 			}
 		});
 	}

@@ -138,7 +138,7 @@ public class NewDeckModal : UIModal
                         SaveableSingleton<CardManager>.Instance.AddCustomDeck(deck);
 
                         // The first message is used when ValidateDeck returns true.
-                        var message = validDeck ? "{0} redeemed successfully.\n\nYou don't own some of the cards in this deck, so they have been removed." : "{0} has been redeemed successfully.";
+                        var message = validDeck ? Constants.REDEEMED_DECK_CARDS_REMOVED : Constants.REDEEMED_DECK;
 
 						// Only one screen animation runs at a time; the old one is stopped before
 						// a new one starts.
@@ -156,7 +156,7 @@ public class NewDeckModal : UIModal
 							StopCoroutine(animatorCoroutine);
 						}
 
-						animatorCoroutine = StartCoroutine(CR_WaitAndExit(deck, "{0} was not redeemed. You do not own any of the cards in this deck."));
+						animatorCoroutine = StartCoroutine(CR_WaitAndExit(deck, Constants.REDEEMED_DECK_NO_CARDS));
 					}
 				}).Catch(ex => {
                     DebugUtils.LogException(ex);
@@ -166,7 +166,7 @@ public class NewDeckModal : UIModal
 						StopCoroutine(animatorCoroutine);
 					}
 
-					animatorCoroutine = StartCoroutine(CR_ShowError("Unable to find deck."));
+					animatorCoroutine = StartCoroutine(CR_ShowError(Constants.DECK_NOT_FOUND));
                 });
 		}
 		else
@@ -178,7 +178,7 @@ public class NewDeckModal : UIModal
 				StopCoroutine(animatorCoroutine);
 			}
 
-			animatorCoroutine = StartCoroutine(CR_ShowError("No internet connection."));
+			animatorCoroutine = StartCoroutine(CR_ShowError(Constants.NO_INTERNET));
 			shareCodeField.interactable = true;
 		}
 	}
@@ -297,7 +297,7 @@ public class NewDeckModal : UIModal
 
 		conflictPopup.DOAnchorPosY(-30 - conflictPopup.rect.height, 0.5f);
 
-		StartCoroutine(CR_WaitAndExit(conflictDeck, "{0} has been updated successfully."));
+		StartCoroutine(CR_WaitAndExit(conflictDeck, Constants.EDITED_DECK));
     }
 
 	public void RenameDeck()
@@ -308,7 +308,7 @@ public class NewDeckModal : UIModal
 
 		conflictPopup.DOAnchorPosY(-30 - conflictPopup.rect.height, 0.5f);
 
-		StartCoroutine(CR_WaitAndExit(conflictDeck, "{0} has been updated successfully."));
+		StartCoroutine(CR_WaitAndExit(conflictDeck, Constants.EDITED_DECK));
     }
 
 	public void CancelShare()
