@@ -9,8 +9,8 @@ public class AboutScreen : UIScreen
 
     public void ReturnToMainMenu()
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
-        MonoSingleton<UIManager>.Instance.MenuScreen.OpenSelf();
+        AudioController.Instance.ButtonTap();
+        UIManager.Instance.MenuScreen.OpenSelf();
     }
 
     #endregion Public Methods
@@ -36,7 +36,7 @@ public class AboutScreen : UIScreen
     /// the About location and the exact URL, so every link button here is counted the same way.
     /// </summary>
     private void OpenURL(string url) {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
         Application.OpenURL(url);
         Parameter[] parameters = new Parameter[]
         {

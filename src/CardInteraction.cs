@@ -55,9 +55,9 @@ public class CardInteraction : MonoBehaviour
     if (wall != null && !IsSlidingIn)
     {
       if (wall.IsGlass)
-        MonoSingleton<AudioController>.Instance.CardBounceGlass();
+        AudioController.Instance.CardBounceGlass();
       else
-        MonoSingleton<AudioController>.Instance.CardBounceWall();
+        AudioController.Instance.CardBounceWall();
       // Cleared again on collision exit; KnockCard reads it to reverse the push instead of moving
       // into the wall.
       isInWall = true;
@@ -258,7 +258,7 @@ public class CardInteraction : MonoBehaviour
 
     if (inertia.magnitude >= flingInertia)
     {
-      MonoSingleton<AudioController>.Instance.CardFling();
+      AudioController.Instance.CardFling();
     }
 
     controller = null;

@@ -155,7 +155,7 @@ public class CardUIInteractable : MonoBehaviour
             {
                 isFlicking = true;
                 OnFlickBegin?.Invoke();
-                MonoSingleton<AudioController>.Instance.CardDismiss();
+                AudioController.Instance.CardDismiss();
                 // Sends the card 3 orthographic sizes from StartPosition along the drag direction,
                 // which places it beyond the visible view height.
                 Vector3 endValue = StartPosition + (base.transform.position - StartPosition).normalized * Camera.main.orthographicSize * 2f * 1.5f;

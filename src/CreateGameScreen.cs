@@ -239,7 +239,7 @@ public class CreateGameScreen : UIScreen
 
     public void StartGame()
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
 
         if (ArePlayersValid()) {
             RuleSet currentRules = new RuleSet() {
@@ -294,8 +294,8 @@ public class CreateGameScreen : UIScreen
 
     public void ReturnToMainMenu()
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
-        MonoSingleton<UIManager>.Instance.MenuScreen.OpenSelf();
+        AudioController.Instance.ButtonTap();
+        UIManager.Instance.MenuScreen.OpenSelf();
     }
 
     #endregion Button Methods
@@ -316,7 +316,7 @@ public class CreateGameScreen : UIScreen
         {
             if (forceClose == false)
             {
-                MonoSingleton<AudioController>.Instance.ContainerCollapse();
+                AudioController.Instance.ContainerCollapse();
             }
 
             decksContainer.DOSizeDelta(new Vector2(decksContainer.sizeDelta.x, decksContainerMinHeight),
@@ -335,7 +335,7 @@ public class CreateGameScreen : UIScreen
         }
         else
         {
-            MonoSingleton<AudioController>.Instance.ContainerExpand();
+            AudioController.Instance.ContainerExpand();
 
             //also considering the div that's always there
             var expandedHeight = decksContainerMinHeight + (DeckItemHeight * deckItems.Count) + 10;
@@ -360,7 +360,7 @@ public class CreateGameScreen : UIScreen
 
     public void SelectDeck(DeckListItem selectedDeckItem)
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
 
         currentDeck = selectedDeckItem.Deck;
         deckLabel.text = currentDeck.Name;
@@ -398,7 +398,7 @@ public class CreateGameScreen : UIScreen
 
     public void ChooseRules()
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
         // Nulling the delegate first drops any handler left over from a picker that was dismissed
         // without answering, so only one response handler ever fires.
         nativePicker.OnResponse = null;
@@ -409,7 +409,7 @@ public class CreateGameScreen : UIScreen
 
     private void UpdateRuleCount(int rules)
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
 
         ruleCount = rules;
         rulesCountLabel.text = ruleCount.ToString();
@@ -423,7 +423,7 @@ public class CreateGameScreen : UIScreen
 
     public void ChooseKings()
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
         nativePicker.OnResponse = null;
         nativePicker.OnResponse += KingsPickerResponse;
         // The kings picker offers 1 to 20.
@@ -432,7 +432,7 @@ public class CreateGameScreen : UIScreen
 
     private void UpdateKingCount(int kings)
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
 
         kingCount = kings;
         kingsCountLabel.text = kingCount.ToString();
@@ -454,7 +454,7 @@ public class CreateGameScreen : UIScreen
         {
             if(noSound == false)
             {
-                MonoSingleton<AudioController>.Instance.ContainerCollapse();
+                AudioController.Instance.ContainerCollapse();
             }
             playerContainer.DOSizeDelta(new Vector2(playerContainer.sizeDelta.x, playerContainerMinHeight), 0.3f);
             for(int i = 0; i < playerItems.Count; i++)
@@ -474,7 +474,7 @@ public class CreateGameScreen : UIScreen
         {
             if(noSound == false)
             {
-                MonoSingleton<AudioController>.Instance.ContainerExpand();
+                AudioController.Instance.ContainerExpand();
             }
             
             //Hack to ensure the extra space is available if 20 players completed
@@ -515,7 +515,7 @@ public class CreateGameScreen : UIScreen
 
     public void AddPlayer()
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
 
         var newItem = Instantiate(playerPrefab, playerItemContainer, false).GetComponent<PlayerListItem>();
         newItem.Load(playerItems);
@@ -528,7 +528,7 @@ public class CreateGameScreen : UIScreen
     }
     public void RemovePlayer(PlayerListItem player)
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
 
         // Only the list entry is dropped here; the item's own GameObject is not destroyed in this
         // method.
@@ -567,11 +567,11 @@ public class CreateGameScreen : UIScreen
         {
             // The keyboard height is a fraction of the screen, so it is scaled to canvas units by
             // the reference height. For example, 0.4 × 1920 + 50 = 818.
-            keyboardHeight = keyboardHeight * MonoSingleton<UIManager>.Instance.CanvasScaler.referenceResolution.y + 90;
+            keyboardHeight = keyboardHeight * UIManager.Instance.CanvasScaler.referenceResolution.y + 90;
         }
         else
         {
-            keyboardHeight = keyboardHeight * MonoSingleton<UIManager>.Instance.CanvasScaler.referenceResolution.y + 50;
+            keyboardHeight = keyboardHeight * UIManager.Instance.CanvasScaler.referenceResolution.y + 50;
         }
 
         keyboardLayoutElement.preferredHeight = keyboardHeight;

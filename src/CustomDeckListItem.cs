@@ -23,18 +23,18 @@ public class CustomDeckListItem : MonoBehaviour
 
   public void Edit()
   {
-    MonoSingleton<AudioController>.Instance.ButtonTap();
-    MonoSingleton<UIManager>.Instance.DeckBuildingScreen.Load(Deck);
+    AudioController.Instance.ButtonTap();
+    UIManager.Instance.DeckBuildingScreen.Load(Deck);
   }
 
   public void Delete()
   {
     // Asks the screen to confirm deletion rather than deleting here.
-    MonoSingleton<UIManager>.Instance.MyDecksScreen.ToggleDeleteDeckContainer(true, this);
+    UIManager.Instance.MyDecksScreen.ToggleDeleteDeckContainer(true, this);
   }
 
   public void Share()
   {
-    MonoSingleton<UIManager>.Instance.MyDecksScreen.ShareCustomDeck(Deck);
+    UIManager.Instance.MyDecksScreen.ShareCustomDeck(Deck);
   }
 }

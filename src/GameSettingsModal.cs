@@ -97,7 +97,7 @@ public class GameSettingsModal : UIModal
         isPlayerContainerTweening = false; // HACK: In case tween closed while animating -- don't want to reset moved pos if this wasn't moved
         ToggleExitGameContainer(false);
 
-        LoadKings(SaveableSingleton<GameManager>.Instance.CurrentRules.KingCount, kingsShown);
+        LoadKings(GameManager.Instance.CurrentRules.KingCount, kingsShown);
 		LoadPlayerInfo();
 
 		playerDropdownButton.rotation = Quaternion.identity;
@@ -110,9 +110,9 @@ public class GameSettingsModal : UIModal
 
 		// Stays false until ReturnToGame passes validation, so a modal closed some other way
 		// leaves the game paused.
-		SaveableSingleton<GameManager>.Instance.IsInGame = false;
+		GameManager.Instance.IsInGame = false;
 
-		var ts = System.TimeSpan.FromSeconds(SaveableSingleton<GameManager>.Instance.GameDuration);
+		var ts = System.TimeSpan.FromSeconds(GameManager.Instance.GameDuration);
 		// Hours appear only when non-zero: 3725 seconds shows as "1h 2m", 125 seconds as "2m".
 		gameDurationLabel.text = ts.Hours > 0 ? ts.ToString(@"%h'h '" + @"%m'm'") : ts.ToString(@"%m'm'");
 
@@ -120,8 +120,8 @@ public class GameSettingsModal : UIModal
 		// values without firing their toggle handlers.
 		OpenSelf(isSilent: true);
 
-		showHistorySlider.SetState(SaveableSingleton<GameManager>.Instance.ShowHistory, notifyListeners: false);
-		sfxSlider.SetState(SaveableSingleton<GameManager>.Instance.PlaySFX, notifyListeners: false);
+		showHistorySlider.SetState(GameManager.Instance.ShowHistory, notifyListeners: false);
+		sfxSlider.SetState(GameManager.Instance.PlaySFX, notifyListeners: false);
 	}
 
     private void GetItemHeights()
@@ -154,7 +154,7 @@ public class GameSettingsModal : UIModal
 
 		// The guess is hidden once every king is out, when players are off, or on the first turn,
 		// since there is no turn order to guess from yet.
-		lastKingLabel.gameObject.SetActive(!SaveableSingleton<GameManager>.Instance.AllKingsShown && SaveableSingleton<GameManager>.Instance.CurrentRules.IsUsingPlayers && !SaveableSingleton<GameManager>.Instance.IsFirstTurn);
+		lastKingLabel.gameObject.SetActive(!GameManager.Instance.AllKingsShown && GameManager.Instance.CurrentRules.IsUsingPlayers && !GameManager.Instance.IsFirstTurn);
 	}
 
 	private void LoadPlayerInfo()
@@ -168,7 +168,7 @@ public class GameSettingsModal : UIModal
 			Destroy(child.gameObject);
         }
 
-		var rules = SaveableSingleton<GameManager>.Instance.CurrentRules;
+		var rules = GameManager.Instance.CurrentRules;
 
 		playerTurnLabel.gameObject.SetActive(rules.IsUsingPlayers);
 		playerContainer.gameObject.SetActive(rules.IsUsingPlayers);
@@ -182,7 +182,7 @@ public class GameSettingsModal : UIModal
             // while being filled.
             ToggleShowPlayers(forceClose: true, noSound: true); // noSound because of showing the first loading container
             
-			if (!SaveableSingleton<GameManager>.Instance.AllKingsShown && !SaveableSingleton<GameManager>.Instance.IsFirstTurn)
+			if (!GameManager.Instance.AllKingsShown && !GameManager.Instance.IsFirstTurn)
             {
                 if (cardsRemaining >= rules.PlayerList.Count) // Every player may still draw, so pick from all of them
                 {
@@ -467,7 +467,7 @@ public class GameSettingsModal : UIModal
 	{
 		AudioController.Instance.ButtonToggle(showHistorySlider.IsOn);
 
-		SaveableSingleton<GameManager>.Instance.ShowHistory = showHistorySlider.IsOn;
+		GameManager.Instance.ShowHistory = showHistorySlider.IsOn;
 		// History setting is saved first so the in-game screen reads the new value.
 		UIManager.Instance.InGameScreen.ToggleHistory(forceClose: false);
 	}
@@ -475,7 +475,7 @@ public class GameSettingsModal : UIModal
 	public void ToggleSFX()
 	{
 		// Saved before the toggle sound so turning SFX off stays silent and turning it on plays.
-		SaveableSingleton<GameManager>.Instance.PlaySFX = sfxSlider.IsOn;
+		GameManager.Instance.PlaySFX = sfxSlider.IsOn;
 		AudioController.Instance.ButtonToggle(sfxSlider.IsOn);
 	}
 
@@ -483,7 +483,7 @@ public class GameSettingsModal : UIModal
 	{
         messageController.Dismiss();
 
-        if (SaveableSingleton<GameManager>.Instance.CurrentRules.IsUsingPlayers)
+        if (GameManager.Instance.CurrentRules.IsUsingPlayers)
         {
             if (ArePlayersValid())
             {
@@ -494,7 +494,7 @@ public class GameSettingsModal : UIModal
 				// stays open with the error shown.
 				UIManager.Instance.InGameScreen.ReloadPlayers(playerNames);
 
-				SaveableSingleton<GameManager>.Instance.IsInGame = true;
+				GameManager.Instance.IsInGame = true;
 
 				CloseSelf();
 			}
@@ -502,7 +502,7 @@ public class GameSettingsModal : UIModal
         else
         {
 			AudioController.Instance.ButtonTap();
-			SaveableSingleton<GameManager>.Instance.IsInGame = true;
+			GameManager.Instance.IsInGame = true;
 			CloseSelf();
         }
 	}

@@ -112,7 +112,7 @@ public class InGameScreen : UIScreen
 
         OpenSelf();
 
-        MonoSingleton<AudioController>.Instance.VesselSlide();
+        AudioController.Instance.VesselSlide();
         ToggleHistory(true);
 
         SpawnCards();
@@ -130,22 +130,22 @@ public class InGameScreen : UIScreen
     {
 		if(GameManager.Instance.CurrentRules.IsUsingPlayers && GameManager.Instance.CurrentRules.PlayerList.Count > 0)
 		{
-			MonoSingleton<UIManager>.Instance.GameSettingsModal.Load(_cardsRemaining, _kingsShown,
+			UIManager.Instance.GameSettingsModal.Load(_cardsRemaining, _kingsShown,
 			_playerIndex, playerTurnLabel.text);
 		}
-		else MonoSingleton<UIManager>.Instance.GameSettingsModal.Load(_cardsRemaining, _kingsShown,
+		else UIManager.Instance.GameSettingsModal.Load(_cardsRemaining, _kingsShown,
 			_playerIndex, "");
 
 		_backButtonHelper.enabled = false;
 
-		MonoSingleton<UIManager>.Instance.GameSettingsModal.OnHide += OnGameSettingsClosed;
+		UIManager.Instance.GameSettingsModal.OnHide += OnGameSettingsClosed;
     }
 
     private void OnGameSettingsClosed()
     {
         _backButtonHelper.enabled = true;
 
-        MonoSingleton<UIManager>.Instance.GameSettingsModal.OnHide -= OnGameSettingsClosed;
+        UIManager.Instance.GameSettingsModal.OnHide -= OnGameSettingsClosed;
     }
     
     public void ReloadPlayers(List<string> newPlayerList)
@@ -198,7 +198,7 @@ public class InGameScreen : UIScreen
             }
         }
 
-        MonoSingleton<CardSpawner>.Instance.SpawnCards(fullDeck, GameManager.Instance.CurrentRules.KingCount, Camera.main.orthographicSize * 2f);
+        CardSpawner.Instance.SpawnCards(fullDeck, GameManager.Instance.CurrentRules.KingCount, Camera.main.orthographicSize * 2f);
 
         IsShowingCard = false;
         _isHistoryCardShowing = false;
@@ -208,14 +208,14 @@ public class InGameScreen : UIScreen
     {
         if (_shouldAnimateCards)
         {
-            MonoSingleton<CardSpawner>.Instance.AnimateInCards();
+            CardSpawner.Instance.AnimateInCards();
             _shouldAnimateCards = false;
         }
     }
 
     public void ShowCard(Card cardToShow, bool isHistory = false)
     {
-        MonoSingleton<AudioController>.Instance.CardReveal();
+        AudioController.Instance.CardReveal();
 
         // Ignores requests made while a card is already up. This stops the hide handlers from
         // being subscribed twice.
@@ -229,7 +229,7 @@ public class InGameScreen : UIScreen
             _isHistoryCardShowing = isHistory;
             // The reverse card only flips the turn order when it is drawn from the deck. Viewing
             // it again from history does nothing.
-            if (card.CardInfo == SaveableSingleton<CardManager>.Instance.ReverseCard && !isHistory &&
+            if (card.CardInfo == CardManager.Instance.ReverseCard && !isHistory &&
                 GameManager.Instance.CurrentRules.IsUsingPlayers) ReversePlayerList();
 
             _backButtonHelper.enabled = false;
@@ -239,15 +239,15 @@ public class InGameScreen : UIScreen
     private void OnCardShown()
     {
         cardContainer.OnShowComplete -= OnCardShown;
-        if (card.CardInfo == SaveableSingleton<CardManager>.Instance.KingCard)
-            SaveableSingleton<HapticManager>.Instance.Trigger(HapticType.ImpactHeavy);
+        if (card.CardInfo == CardManager.Instance.KingCard)
+            HapticManager.Instance.Trigger(HapticType.ImpactHeavy);
     }
 
     private void OnCardPressed(Card card) => OnCardContainerPressed();
 
     public void OnCardContainerPressed()
     {
-        MonoSingleton<AudioController>.Instance.CardDismiss();
+        AudioController.Instance.CardDismiss();
         cardContainer.SetCardActive(false);
     }
 
@@ -260,7 +260,7 @@ public class InGameScreen : UIScreen
         // true until the kings-left animation finishes, which blocks new draws during it.
         if (!_isHistoryCardShowing)
         {
-            if (card.CardInfo == SaveableSingleton<CardManager>.Instance.KingCard)
+            if (card.CardInfo == CardManager.Instance.KingCard)
                 ShowKingsRemaining();
             else
             {
@@ -279,7 +279,7 @@ public class InGameScreen : UIScreen
         // ShowKingsRemaining reads it.
         if (!_isHistoryCardShowing)
         {
-            if (card.CardInfo == SaveableSingleton<CardManager>.Instance.KingCard)
+            if (card.CardInfo == CardManager.Instance.KingCard)
             {
                 _kingsShown++;
                 StartCoroutine(CR_FillCup());
@@ -298,7 +298,7 @@ public class InGameScreen : UIScreen
 
         cupAnimator.SetTrigger("TrigKingFound");
 
-        MonoSingleton<AudioController>.Instance.CupFill();
+        AudioController.Instance.CupFill();
 
         for (var t = 0f; t < cupFillDuration; t += Time.deltaTime)
         {
@@ -326,16 +326,16 @@ public class InGameScreen : UIScreen
             ShowInHistory();
 
             if (GameManager.Instance.CurrentRules.IsUsingPlayers)
-                MonoSingleton<UIManager>.Instance.FinalKingScreen.Load(_cardsRemaining, GameManager.Instance.CurrentRules.PlayerList[_playerIndex]);
+                UIManager.Instance.FinalKingScreen.Load(_cardsRemaining, GameManager.Instance.CurrentRules.PlayerList[_playerIndex]);
             else
-                MonoSingleton<UIManager>.Instance.FinalKingScreen.Load(_cardsRemaining, "");
+                UIManager.Instance.FinalKingScreen.Load(_cardsRemaining, "");
 
             return;
         }
 
         if (_cardsRemaining == 0)
         {
-            MonoSingleton<UIManager>.Instance.FinalCardScreen.OpenSelf();
+            UIManager.Instance.FinalCardScreen.OpenSelf();
             return;
         }
 

@@ -8,7 +8,7 @@ public class MagneticScrollHelper : MonoBehaviour
 		// Skipped outside play mode.
 		if (Application.isPlaying)
 		{
-			MivoNor.Utils.MonoSingleton<UIManager>.Instance.DeckBuildingScreen.ToggleCardButtonEnabled(true);
+			UIManager.Instance.DeckBuildingScreen.ToggleCardButtonEnabled(true);
 		}
 	}
 }

@@ -116,35 +116,35 @@ public class MenuScreen : UIScreen
 
     public void OpenAbout()
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
 
-        MonoSingleton<UIManager>.Instance.AboutScreen.OpenSelf();
+        UIManager.Instance.AboutScreen.OpenSelf();
     }
 
     public void OpenMyDecks()
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
 
-        MonoSingleton<UIManager>.Instance.MyDecksScreen.OpenToStandard();
+        UIManager.Instance.MyDecksScreen.OpenToStandard();
     }
 
     public void OpenHowToPlay()
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
 
-        MonoSingleton<UIManager>.Instance.HowToPlayScreen.OpenSelf();
+        UIManager.Instance.HowToPlayScreen.OpenSelf();
     }
 
     public void OpenExtras()
     {
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
 
-        MonoSingleton<UIManager>.Instance.ExtrasScreen.OpenSelf();
+        UIManager.Instance.ExtrasScreen.OpenSelf();
     }
 
     public void OpenCreateGame()
     {
-        MonoSingleton<UIManager>.Instance.CreateGameScreen.Load(null);
+        UIManager.Instance.CreateGameScreen.Load(null);
     }
 
     private void RefreshCard()
@@ -172,11 +172,11 @@ public class MenuScreen : UIScreen
 
     public void OpenRandomCard()
     {
-        MonoSingleton<AudioController>.Instance.CardReveal();
+        AudioController.Instance.CardReveal();
 
         isShowingCard = true;
         animator.SetBool("CardIsOpen", true);
-        card.Populate(SaveableSingleton<CardManager>.Instance.GetRandomCard(), OnCardTapped);
+        card.Populate(CardManager.Instance.GetRandomCard(), OnCardTapped);
         cardContainer.SetCardActive(true);
 
 
@@ -187,7 +187,7 @@ public class MenuScreen : UIScreen
 
     private void OnCardTapped(Card card)
     {
-        MonoSingleton<AudioController>.Instance.CardDismiss();
+        AudioController.Instance.CardDismiss();
 
         HideCard();
         cardContainer.SetCardActive(false);

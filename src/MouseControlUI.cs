@@ -74,10 +74,10 @@ public class MouseControlUI : MonoBehaviour
   private void OnTap(Vector2 tapLocation)
   {
     // If this is the InGame Screen, bring up card image on modal if tapped
-    if (MonoSingleton<UIManager>.Instance != null)
+    if (UIManager.Instance != null)
     {
-      if (MonoSingleton<UIManager>.Instance.ScreenManager.CurrentScreen == MonoSingleton<UIManager>.Instance.InGameScreen && !MonoSingleton<UIManager>.Instance.ScreenManager.HasModalOpen &&
-      !MonoSingleton<UIManager>.Instance.InGameScreen.IsShowingCard)
+      if (UIManager.Instance.ScreenManager.CurrentScreen == UIManager.Instance.InGameScreen && !UIManager.Instance.ScreenManager.HasModalOpen &&
+      !UIManager.Instance.InGameScreen.IsShowingCard)
       {
         // The topmost card is the one with the lowest z; it is shown large and its table object
         // destroyed.
@@ -93,7 +93,7 @@ public class MouseControlUI : MonoBehaviour
             var card = col.GetComponent<CardInteraction>();
             if (card != null)
             {
-              MonoSingleton<UIManager>.Instance.InGameScreen.ShowCard(card.CardInfo, false);
+              UIManager.Instance.InGameScreen.ShowCard(card.CardInfo, false);
 
               Destroy(card.gameObject);
             }
@@ -115,9 +115,9 @@ public class MouseControlUI : MonoBehaviour
 
   private void OnPan(TKPanRecognizer pan)
   {
-    if (MonoSingleton<UIManager>.Instance != null)
+    if (UIManager.Instance != null)
     {
-      if (MonoSingleton<UIManager>.Instance.InGameScreen.IsShowingCard || MonoSingleton<UIManager>.Instance.ScreenManager.HasModalOpen)
+      if (UIManager.Instance.InGameScreen.IsShowingCard || UIManager.Instance.ScreenManager.HasModalOpen)
         return;
     }
 

@@ -100,10 +100,10 @@ public class MyDecksScreen : UIScreen
 			Destroy(((Transform)child).gameObject);
 		}
 
-		for (int i = 0; i < SaveableSingleton<CardManager>.Instance.CustomDecks.Count; i++)
+		for (int i = 0; i < CardManager.Instance.CustomDecks.Count; i++)
 		{
 			CustomDeckListItem item = Instantiate(customDeckListItemPrefab, customScrollRect.content, false).GetComponent<CustomDeckListItem>();
-			item.Populate(SaveableSingleton<CardManager>.Instance.CustomDecks[i]);
+			item.Populate(CardManager.Instance.CustomDecks[i]);
 			customDeckItems.Add(item);
 		}
 
@@ -115,15 +115,15 @@ public class MyDecksScreen : UIScreen
 	#region EVENT HANDLERS
 	public void RemoveCustomItem(CustomDeckListItem itemToRemove)
 	{
-		MonoSingleton<AudioController>.Instance.ButtonTap();
+		AudioController.Instance.ButtonTap();
 
 		// Acts only if the row is still listed and its deck is still saved, so a second confirm on
 		// the same row deletes nothing.
-		if (customDeckItems.Contains(itemToRemove) && SaveableSingleton<CardManager>.Instance.CustomDecks.Contains(itemToRemove.Deck))
+		if (customDeckItems.Contains(itemToRemove) && CardManager.Instance.CustomDecks.Contains(itemToRemove.Deck))
 		{
 			messageController.ShowMessage($"{itemToRemove.Deck.Name} has been deleted");
 
-			SaveableSingleton<CardManager>.Instance.CustomDecks.Remove(itemToRemove.Deck);
+			CardManager.Instance.CustomDecks.Remove(itemToRemove.Deck);
 
 			// The object is looked up before the row leaves the list, since the index is gone
 			// after removal.
@@ -139,7 +139,7 @@ public class MyDecksScreen : UIScreen
 
 	public void ShareCustomDeck(Deck deck)
 	{
-		MonoSingleton<AudioController>.Instance.ButtonTap();
+		AudioController.Instance.ButtonTap();
 
 		// A deck without a share id is uploaded first; one that already has an id is shown at once
 		// without a network call.
@@ -159,7 +159,7 @@ public class MyDecksScreen : UIScreen
 			{
 				// On success the returned deck, not the one passed in, supplies the code shown and
 				// copied.
-				MonoSingleton<SharingManager>.Instance.FunctionSet.UploadDeck(deck).Then(uploadedDeck =>
+				SharingManager.Instance.FunctionSet.UploadDeck(deck).Then(uploadedDeck =>
 				{
 					shareCodeContainer.SetActive(true);
 					shareCodeStatus.gameObject.SetActive(false);
@@ -186,7 +186,7 @@ public class MyDecksScreen : UIScreen
 
 	void FillShareModal(Deck deck)
 	{
-		MonoSingleton<AudioController>.Instance.DeckSuccess();
+		AudioController.Instance.DeckSuccess();
 
 		deckTitleLabel.text = deck.Name;
 
@@ -217,7 +217,7 @@ public class MyDecksScreen : UIScreen
 	/// </summary>
 	public void ToggleDeleteDeckContainer(bool on, CustomDeckListItem itemToRemove = null)
 	{
-		MonoSingleton<AudioController>.Instance.ButtonTap();
+		AudioController.Instance.ButtonTap();
 
 		deleteDeckContainer.SetActive(on);
 
@@ -232,7 +232,7 @@ public class MyDecksScreen : UIScreen
 
 	public void ShowCard(Card cardToShow)
 	{
-		MonoSingleton<AudioController>.Instance.CardReveal();
+		AudioController.Instance.CardReveal();
 
 		card.Populate(cardToShow, OnCardTapped);
 		cardContainer.SetCardActive(true);
@@ -240,7 +240,7 @@ public class MyDecksScreen : UIScreen
 
 	void OnCardTapped(Card card)
 	{
-		MonoSingleton<AudioController>.Instance.CardDismiss();
+		AudioController.Instance.CardDismiss();
 
 		HideCard();
 	}
@@ -269,7 +269,7 @@ public class MyDecksScreen : UIScreen
 
 		if (deck != default)
 		{
-			MonoSingleton<AudioController>.Instance.DeckSuccess();
+			AudioController.Instance.DeckSuccess();
 
 			if (shareDeck)
 			{
@@ -284,24 +284,24 @@ public class MyDecksScreen : UIScreen
 
 	public void ReturnToMainMenu()
 	{
-		MonoSingleton<AudioController>.Instance.ButtonTap();
-		MonoSingleton<UIManager>.Instance.MenuScreen.OpenSelf();
+		AudioController.Instance.ButtonTap();
+		UIManager.Instance.MenuScreen.OpenSelf();
 	}
 
 	public void CreateNewDeck()
 	{
-		MonoSingleton<AudioController>.Instance.ButtonTap();
-		MonoSingleton<UIManager>.Instance.NewDeckModal.OpenSelf(isForCustomDeckBuilder: true);
+		AudioController.Instance.ButtonTap();
+		UIManager.Instance.NewDeckModal.OpenSelf(isForCustomDeckBuilder: true);
 		// The back button helper is paused while the new-deck modal is open and resumed when it
 		// hides; the handler unsubscribes itself so it runs once per open.
 		_backButtonHelper.enabled = false;
-		MonoSingleton<UIManager>.Instance.NewDeckModal.OnHide += OnNewDeckModalClosed;
+		UIManager.Instance.NewDeckModal.OnHide += OnNewDeckModalClosed;
 	}
 
 	void OnNewDeckModalClosed()
 	{
 		_backButtonHelper.enabled = true;
-		MonoSingleton<UIManager>.Instance.NewDeckModal.OnHide -= OnNewDeckModalClosed;
+		UIManager.Instance.NewDeckModal.OnHide -= OnNewDeckModalClosed;
 	}
 	#endregion
 
@@ -354,7 +354,7 @@ public class MyDecksScreen : UIScreen
 		// A duration of -1 is passed so the notice stays until the result message replaces it.
 		messageController.ShowMessage(Constants.RESTORE_PURCHASE_INITIATED, MessageController.MessageType.Notification, -1f);
 
-		MonoSingleton<CodelessIAPHelper>.Instance.RestorePurchases((bool wasSuccess) =>
+		CodelessIAPHelper.Instance.RestorePurchases((bool wasSuccess) =>
 		{
 			if (wasSuccess)
 			{

@@ -81,14 +81,14 @@ public class NewDeckModal : UIModal
 
     public void ReturnToMyDecks()
 	{
-        MonoSingleton<AudioController>.Instance.ButtonTap();
+        AudioController.Instance.ButtonTap();
 		CloseSelf();
 		UIManager.Instance.MyDecksScreen.OpenSelf();
 	}
 
 	public void BuildDeck()
 	{
-		MonoSingleton<AudioController>.Instance.ButtonTap();
+		AudioController.Instance.ButtonTap();
 
 		CloseSelf();
 		UIManager.Instance.DeckBuildingScreen.Load(null);
@@ -115,12 +115,12 @@ public class NewDeckModal : UIModal
 		if (InternetReachabilityVerifier.Instance.status == InternetReachabilityVerifier.Status.NetVerified)
 		{
 			// Codes are matched uppercase, the same way OnTextInput displays them.
-			MonoSingleton<SharingManager>.Instance.FunctionSet.GetDeck(shareCodeField.text.ToUpper())
+			SharingManager.Instance.FunctionSet.GetDeck(shareCodeField.text.ToUpper())
 				.Then(deck =>
 				{
                     // On a name clash nothing is added; the popup waits for ReplaceDeck,
                     // RenameDeck or CancelShare.
-                    if (SaveableSingleton<CardManager>.Instance.CustomDecks.Any(c => c.Name == deck.Name))
+                    if (CardManager.Instance.CustomDecks.Any(c => c.Name == deck.Name))
                     {
                         conflictDeck = deck;
                         conflictMessage.text = $"Woah there!\nLooks like you're adding a new deck named \"{deck.Name}\", but you already have a deck with that name.";
@@ -131,11 +131,11 @@ public class NewDeckModal : UIModal
 
 					// Run before the card count is checked, so the count reflects any cards
 					// ValidateDeck removed.
-					var validDeck = SaveableSingleton<CardManager>.Instance.ValidateDeck(deck);
+					var validDeck = CardManager.Instance.ValidateDeck(deck);
 
 					if (deck.Cards.Count > 0)
                     {
-                        SaveableSingleton<CardManager>.Instance.AddCustomDeck(deck);
+                        CardManager.Instance.AddCustomDeck(deck);
 
                         // The first message is used when ValidateDeck returns true.
                         var message = validDeck ? Constants.REDEEMED_DECK_CARDS_REMOVED : Constants.REDEEMED_DECK;
@@ -292,8 +292,8 @@ public class NewDeckModal : UIModal
 	public void ReplaceDeck()
     {
 		// Replaces the stored deck that has the clashing name with the shared cards.
-		var deck = SaveableSingleton<CardManager>.Instance.CustomDecks.Find(d => d.Name == conflictDeck.Name);
-        SaveableSingleton<CardManager>.Instance.AddCustomDeck(conflictDeck.Name, conflictDeck.Cards, deck);
+		var deck = CardManager.Instance.CustomDecks.Find(d => d.Name == conflictDeck.Name);
+        CardManager.Instance.AddCustomDeck(conflictDeck.Name, conflictDeck.Cards, deck);
 
 		conflictPopup.DOAnchorPosY(-30 - conflictPopup.rect.height, 0.5f);
 
@@ -303,8 +303,8 @@ public class NewDeckModal : UIModal
 	public void RenameDeck()
     {
         // Uses the next default deck name after the current count.
-        conflictDeck.Name = UIManager.Instance.DeckBuildingScreen.GetNewDeckName(SaveableSingleton<CardManager>.Instance.CustomDecks.Count + 1);
-		SaveableSingleton<CardManager>.Instance.AddCustomDeck(conflictDeck);
+        conflictDeck.Name = UIManager.Instance.DeckBuildingScreen.GetNewDeckName(CardManager.Instance.CustomDecks.Count + 1);
+		CardManager.Instance.AddCustomDeck(conflictDeck);
 
 		conflictPopup.DOAnchorPosY(-30 - conflictPopup.rect.height, 0.5f);
 

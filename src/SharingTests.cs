@@ -24,7 +24,7 @@ public class SharingTests : MonoBehaviour
   [Button()]
   private void GetDeck()
   {
-    MonoSingleton<BralaLor.Serverless.SharingManager>.Instance.FunctionSet.GetDeck(getShareId)
+    BralaLor.Serverless.SharingManager.Instance.FunctionSet.GetDeck(getShareId)
       .Then((Deck deck) =>
       {
         Debug.Log(JsonConvert.SerializeObject(deck));
@@ -42,7 +42,7 @@ public class SharingTests : MonoBehaviour
     var inputDeck = ScriptableObject.CreateInstance<Deck>();
     inputDeck.Name = deckName;
     inputDeck.CardIds = cards;
-    MonoSingleton<BralaLor.Serverless.SharingManager>.Instance.FunctionSet.UploadDeck(inputDeck).Then((Deck newDeck) =>
+    BralaLor.Serverless.SharingManager.Instance.FunctionSet.UploadDeck(inputDeck).Then((Deck newDeck) =>
     {
       Debug.Log(JsonConvert.SerializeObject(newDeck));
     })

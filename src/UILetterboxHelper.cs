@@ -40,7 +40,7 @@ public class UILetterboxHelper : MonoBehaviour
 
 		if (parentRectTransform == default)
 		{
-			parentRectTransform = MonoSingleton<UIManager>.Instance.GetComponent<RectTransform>();
+			parentRectTransform = UIManager.Instance.GetComponent<RectTransform>();
 		}
 
 		// Anchored to stretch horizontally around the vertical middle, so only the height is set

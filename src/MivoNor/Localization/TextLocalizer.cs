@@ -59,7 +59,7 @@ namespace MivoNor.Localization
         {
             if (string.IsNullOrEmpty(key)) return;
 
-            string keyValue = MonoSingleton<LocalizationManager>.Instance.GetText(key);
+            string keyValue = LocalizationManager.Instance.GetText(key);
 
             if(string.IsNullOrEmpty(keyValue))
             {

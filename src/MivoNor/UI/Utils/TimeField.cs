@@ -38,8 +38,8 @@ namespace MivoNor.UI.Utils
             if (!Application.isPlaying)
                 return;
 
-            amString = MonoSingleton<LocalizationManager>.Instance.GetText("MobileAct_0026");
-            pmString = MonoSingleton<LocalizationManager>.Instance.GetText("MobileAct_0027");
+            amString = LocalizationManager.Instance.GetText("MobileAct_0026");
+            pmString = LocalizationManager.Instance.GetText("MobileAct_0027");
 
             onEndEdit.AddListener(OnEndEdit);
             Validate();
