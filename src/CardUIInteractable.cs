@@ -80,11 +80,11 @@ public class CardUIInteractable : MonoBehaviour
         // Tilt is 45 degrees per half card width of horizontal offset, e.g. x = 50 on a 200-wide
         // card gives 22.5 degrees, negated so the top leans toward the drag.
         float z = rectTransform.anchoredPosition.x / (rectTransform.rect.width / 2f) * 45f;
-        base.transform.eulerAngles = new Vector3(0f, 0f, 0f - z);
+        transform.eulerAngles = new Vector3(0f, 0f, -z);
         // Keeps per-frame position deltas of the last five frames, averaged on release as the
         // flick speed.
         velList.Add(rectTransform.anchoredPosition - lastCardPosition);
-        if (velList.Count > 5)
+        if (velList.Count > velListSize)
         {
             velList.RemoveAt(0);
         }
@@ -102,7 +102,7 @@ public class CardUIInteractable : MonoBehaviour
     /// </summary>
     public void SetReady()
     {
-        StartPosition = base.transform.position;
+        StartPosition = transform.position;
     }
 
     private void OnPan(TKPanRecognizer pan)
@@ -111,18 +111,18 @@ public class CardUIInteractable : MonoBehaviour
         {
             return;
         }
-        Vector3 vector = Camera.main.ScreenToWorldPoint(new Vector3(pan.endPoint.x, pan.endPoint.y, 0f));
-        Vector2 vector2 = new Vector2(vector.x, vector.y);
+        Vector3 worldPoint = Camera.main.ScreenToWorldPoint(new Vector3(pan.endPoint.x, pan.endPoint.y, 0f));
+        Vector2 touchPoint = new Vector2(worldPoint.x, worldPoint.y);
         if (!isPanning && !isFlicking)
         {
-            Collider2D[] source = Physics2D.OverlapPointAll(vector2);
-            source = source.Where((Collider2D c) => c == _collider).ToArray();
-            if (source != null && source.Length != 0)
+            Collider2D[] hits = Physics2D.OverlapPointAll(touchPoint);
+            hits = hits.Where(c => c == _collider).ToArray();
+            if (hits != null && hits.Length != 0)
             {
-                source.OrderBy((Collider2D c) => c.transform.GetSiblingIndex()).Last();
+                hits.OrderBy(c => c.transform.GetSiblingIndex()).Last();
                 // Keeps the grab point under the finger instead of jumping the card's centre to
                 // it.
-                dragOffset = new Vector2(base.transform.position.x, base.transform.position.y) - vector2;
+                dragOffset = new Vector2(transform.position.x, transform.position.y) - touchPoint;
                 isPanning = true;
                 // Grabbing mid snap-back stops that tween so it doesn't fight the drag.
                 activeTween?.Kill();
@@ -130,7 +130,7 @@ public class CardUIInteractable : MonoBehaviour
         }
         if (isPanning)
         {
-            base.transform.position = new Vector3(vector2.x + dragOffset.x, vector2.y + dragOffset.y, base.transform.position.z);
+            transform.position = new Vector3(touchPoint.x + dragOffset.x, touchPoint.y + dragOffset.y, transform.position.z);
         }
     }
 
@@ -143,27 +143,27 @@ public class CardUIInteractable : MonoBehaviour
         if (IsPanning)
         {
             isPanning = false;
-            Vector2 zero = Vector2.zero;
+            Vector2 avgVel = Vector2.zero;
             for (int i = 0; i < velList.Count; i++)
             {
-                zero += velList[i];
+                avgVel += velList[i];
             }
-            zero /= (float)velList.Count;
+            avgVel /= velList.Count;
             // Distance is divided by the camera's orthographic size so the threshold stays the
             // same across screen sizes.
-            if (Vector3.Distance(base.transform.position, StartPosition) / Camera.main.orthographicSize > autoFlickDistance || zero.magnitude > autoFlickSpeed)
+            if (Vector3.Distance(transform.position, StartPosition) / Camera.main.orthographicSize > autoFlickDistance || avgVel.magnitude > autoFlickSpeed)
             {
                 isFlicking = true;
                 OnFlickBegin?.Invoke();
                 AudioController.Instance.CardDismiss();
                 // Sends the card 3 orthographic sizes from StartPosition along the drag direction,
                 // which places it beyond the visible view height.
-                Vector3 endValue = StartPosition + (base.transform.position - StartPosition).normalized * Camera.main.orthographicSize * 2f * 1.5f;
-                activeTween = base.transform.DOMove(endValue, 0.4f).OnComplete(OnFlickComplete);
+                Vector3 endValue = StartPosition + (transform.position - StartPosition).normalized * Camera.main.orthographicSize * 2f * 1.5f;
+                activeTween = transform.DOMove(endValue, 0.4f).OnComplete(OnFlickComplete);
             }
             else
             {
-                activeTween = base.transform.DOMove(StartPosition, 0.1f).Play();
+                activeTween = transform.DOMove(StartPosition, 0.1f).Play();
             }
         }
     }
