@@ -276,7 +276,7 @@ public class CardContainer : MonoBehaviour
 
 		// With 5 views, halfCards is 3. Views 0 to 2 show current, +1 and +2, and views 4 and 3
 		// show -1 and -2.
-		halfCards = Mathf.CeilToInt((float)cardUIList.Count / 2f);
+		halfCards = Mathf.CeilToInt(cardUIList.Count / 2f);
 		int offSetNumber = 0;
 
 		// We grab the first half of our cards forward from the current card and the rest backwards

@@ -190,7 +190,7 @@ public class CardInteraction : MonoBehaviour
     {
       interactForce = new Vector2(interactForce.x, 0.08f * Mathf.Sign(maxY - transform.position.y));
     }
-    _body.MovePosition(new Vector2(this.transform.position.x, this.transform.position.y) + interactForce);
+    _body.MovePosition(new Vector2(transform.position.x, transform.position.y) + interactForce);
   }
 
   #endregion

@@ -126,7 +126,6 @@ public class CreateGameScreen : UIScreen
         if (isFirstLoad)
         {
             isFirstLoad = false;
-            isFirstLoad = false;
             // Item heights are read from the prefabs once and reused by every later expand
             // calculation.
             GetItemHeights();
@@ -566,7 +565,7 @@ public class CreateGameScreen : UIScreen
         if(((float)Screen.width / Screen.height) < 0.5625f)
         {
             // The keyboard height is a fraction of the screen, so it is scaled to canvas units by
-            // the reference height. For example, 0.4 × 1920 + 50 = 818.
+            // the reference height. For example, 0.4 × 1920 + 90 = 858.
             keyboardHeight = keyboardHeight * UIManager.Instance.CanvasScaler.referenceResolution.y + 90;
         }
         else

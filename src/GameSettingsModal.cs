@@ -415,7 +415,7 @@ public class GameSettingsModal : UIModal
 
         var keyboardHeight = Utils.GetKeyboardHeight(); // skip keyboard animation by getting the actual height
         // 0.5625 is 9/16; narrower screens get a larger margin than 16:9.
-        if ((float)Screen.width / (float)Screen.height < 0.5625f /*16:9 aspect*/)
+        if ((float)Screen.width / Screen.height < 0.5625f /*16:9 aspect*/)
         {
             // 4:3 or other non-standard ratio
             keyboardHeight = (keyboardHeight * UIManager.Instance.CanvasScaler.referenceResolution.y) + 90f; // 90 adds a bit more extra space to accommodate the fact auto completes moves it up by 28

@@ -52,14 +52,14 @@ public class MessageController : MonoBehaviour {
 
   // PUBLIC METHODS
 
-  public void ShowMessage(string message, MessageController.MessageType type = MessageController.MessageType.Notification, float timeToLive = 5f, UnityEngine.Events.UnityAction onTap = null) {
+  public void ShowMessage(string message, MessageType type = MessageType.Notification, float timeToLive = 5f, UnityEngine.Events.UnityAction onTap = null) {
     // Stops the previous message's timer so it cannot dismiss this new message early.
     CheckAndStopCoroutine();
     switch (type) {
-      case MessageController.MessageType.Notification:
+      case MessageType.Notification:
         bgImage.color = purpleMessageColour;
         break;
-      case MessageController.MessageType.Error:
+      case MessageType.Error:
         bgImage.color = redMessageColour;
         AudioController.Instance.ErrorMessage();
         break;

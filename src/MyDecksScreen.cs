@@ -95,9 +95,9 @@ public class MyDecksScreen : UIScreen
 		// duplicate across repeated loads.
 		customDeckItems.Clear();
 
-		foreach (var child in customScrollRect.content)
+		foreach (Transform child in customScrollRect.content)
 		{
-			Destroy(((Transform)child).gameObject);
+			Destroy(child.gameObject);
 		}
 
 		for (int i = 0; i < CardManager.Instance.CustomDecks.Count; i++)

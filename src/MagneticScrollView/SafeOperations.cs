@@ -10,7 +10,7 @@ namespace MagneticScrollView
         {
             // Passes an empty array, not null, so the components constructor runs with no extra
             // components.
-            return NewGameObject(name, (Transform)null, new System.Type[0]);
+            return NewGameObject(name, null, new System.Type[0]);
         }
 
         public static GameObject NewGameObject(string name, Transform parent)
@@ -20,7 +20,7 @@ namespace MagneticScrollView
 
         public static GameObject NewGameObject(string name, params System.Type[] components)
         {
-            return NewGameObject(name, (Transform)null, components);
+            return NewGameObject(name, null, components);
         }
 
         public static GameObject NewGameObject(string name, Transform parent, params System.Type[] components)

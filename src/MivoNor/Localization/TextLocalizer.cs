@@ -41,16 +41,16 @@ namespace MivoNor.Localization
         protected void OnEnable()
         {
             ChangeTextLabel();
-            LocalizationManager.OnLanguageChanged += LanguageX_OnLanguageChanged;
+            LocalizationManager.OnLanguageChanged += LocalizationManager_OnLanguageChanged;
         }
 
         protected void OnDisable()
         {
             Label.color = originalColor;
-            LocalizationManager.OnLanguageChanged -= LanguageX_OnLanguageChanged;
+            LocalizationManager.OnLanguageChanged -= LocalizationManager_OnLanguageChanged;
         }
 
-        private void LanguageX_OnLanguageChanged(LocalizationManager.Language currentLang)
+        private void LocalizationManager_OnLanguageChanged(LocalizationManager.Language currentLang)
         {
             ChangeTextLabel();
         }

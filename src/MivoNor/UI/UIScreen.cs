@@ -163,7 +163,7 @@ namespace MivoNor.UI
         }
 
         /// <summary>
-        /// Same as CR_Close's opening counterpart: here isPropOpen means "IsOpen is still false".
+        /// As in CR_Open, except that here isPropOpen means "IsOpen is still false".
         /// </summary>
         private IEnumerator CR_Close(Action callback)
         {

@@ -11,14 +11,14 @@ namespace MivoNor.Utils
         public static string Serialize(object value)
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            using (System.IO.MemoryStream stream1 = new System.IO.MemoryStream())
+            using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
             {
-                bFormatter.Serialize(stream1, value);
-                stream1.Seek(0, System.IO.SeekOrigin.Begin);
-                Byte[] bytes1 = new byte[stream1.Length];
-                stream1.Read(bytes1, 0, (int)stream1.Length);
-                stream1.Close();
-                return System.Convert.ToBase64String(bytes1);
+                bFormatter.Serialize(stream, value);
+                stream.Seek(0, System.IO.SeekOrigin.Begin);
+                Byte[] bytes = new byte[stream.Length];
+                stream.Read(bytes, 0, (int)stream.Length);
+                stream.Close();
+                return System.Convert.ToBase64String(bytes);
             }
         }
 
@@ -43,11 +43,11 @@ namespace MivoNor.Utils
         public static T DeSerialize<T>(string value)
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            using (System.IO.MemoryStream stream1 = new System.IO.MemoryStream(System.Convert.FromBase64String(value)))
+            using (System.IO.MemoryStream stream = new System.IO.MemoryStream(System.Convert.FromBase64String(value)))
             {
-                T tmp = (T)bFormatter.Deserialize(stream1);
-                stream1.Close();
-                return tmp;
+                T result = (T)bFormatter.Deserialize(stream);
+                stream.Close();
+                return result;
             }
         }
 
@@ -78,8 +78,8 @@ namespace MivoNor.Utils
         public static T DeserializeToObject<T>(this string xml)
         {
             XmlSerializer ser = new XmlSerializer(typeof(T));
-            StringReader strREader = new StringReader(xml);
-            return (T)ser.Deserialize(XmlReader.Create(strREader, SafeReaderSettings()));
+            StringReader stringReader = new StringReader(xml);
+            return (T)ser.Deserialize(XmlReader.Create(stringReader, SafeReaderSettings()));
         }
 
         private static XmlReaderSettings SafeReaderSettings()

@@ -48,9 +48,9 @@ namespace MivoNor.UI.Utils
             float scaleHeight = targetAspect / windowAspect;
 
             if (designSize != Vector2.zero)
-                rt.sizeDelta = new Vector2(designSize.x * 1f / scaleHeight, designSize.y);
+                rt.sizeDelta = new Vector2(designSize.x / scaleHeight, designSize.y);
             else
-                rt.sizeDelta = new Vector2(rt.rect.width * 1f / scaleHeight, rt.rect.height);
+                rt.sizeDelta = new Vector2(rt.rect.width / scaleHeight, rt.rect.height);
         }
     }
 }

@@ -93,7 +93,7 @@ namespace MivoNor.UI.Utils
             }
             // Interactivity changes when the fade starts, not when it ends, and is off only for a
             // target of exactly 0.
-            _canvasGroup.interactable = (toAlpha == 0 ? false : true);
+            _canvasGroup.interactable = toAlpha != 0;
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace MivoNor.UI.Utils
     /// </summary>
     public class PanelFlow : MonoBehaviour
     {
-        public UnityEngine.CanvasGroup CurrentPanel
+        public CanvasGroup CurrentPanel
         {
             get
             {
