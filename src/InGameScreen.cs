@@ -293,7 +293,7 @@ public class InGameScreen : UIScreen
     {
         // Moves the cup from the previous king's level to the new one. With 4 kings, the second
         // king fills from 0.25 to 0.5.
-        var startvalue = (float)(_kingsShown - 1) / GameManager.Instance.CurrentRules.KingCount;
+        var startValue = (float)(_kingsShown - 1) / GameManager.Instance.CurrentRules.KingCount;
         var endValue = (float)_kingsShown / GameManager.Instance.CurrentRules.KingCount;
 
         cupAnimator.SetTrigger("TrigKingFound");
@@ -304,7 +304,7 @@ public class InGameScreen : UIScreen
         {
             // The curve is sampled with raw seconds, so its time axis should span 0 to
             // cupFillDuration for the fill to reach endValue.
-            cupAnimator.SetFloat("FloatCompletionLevel", Mathf.Lerp(startvalue, endValue, curve.Evaluate(t)));
+            cupAnimator.SetFloat("FloatCompletionLevel", Mathf.Lerp(startValue, endValue, curve.Evaluate(t)));
 
             yield return new WaitForEndOfFrame();
         }

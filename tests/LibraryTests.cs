@@ -16,7 +16,7 @@ using static Example.SceneBuilder;
 
 namespace Tests
 {
-    /// <summary>The utility library (issue 8): each component placed on objects as a scene would, then run frames.</summary>
+    /// <summary>The utility library: each component placed on objects as a scene would, then run frames.</summary>
     public class LibraryTests : IDisposable
     {
         private readonly List<string> log = new List<string>();

@@ -12,7 +12,7 @@ using Status = InternetReachabilityVerifier.Status;
 
 namespace Tests
 {
-    /// <summary>Deck sharing by code (issue 6): the database stand-in runs in-process on a free loopback port.</summary>
+    /// <summary>Deck sharing by code: the database stand-in runs in-process on a free loopback port.</summary>
     public sealed class ShareTests : IDisposable
     {
         private static readonly HttpClient http = new HttpClient();
